@@ -2,8 +2,6 @@ using System;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using System.Windows;
-using System.Drawing.Drawing2D;
 
 namespace PeldaRix
 {

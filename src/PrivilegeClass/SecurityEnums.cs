@@ -1,5 +1,4 @@
 using System;
-using VDF = Autodesk.DataManagement.Client.Framework;
 
 namespace PrivilegeClass
 {
