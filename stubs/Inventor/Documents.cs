@@ -267,11 +267,3 @@ namespace stdole
         int Handle { get; }
     }
 }
-
-namespace Autodesk.Inventor.Interop
-{
-    /// <summary>Marks the interop namespace that the client names in an alias.</summary>
-    public static class InteropNamespace
-    {
-    }
-}
