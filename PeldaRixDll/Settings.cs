@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Xml.Serialization;
@@ -37,12 +38,19 @@ namespace PeldaRixDll
         public int RestartCount { get; set; } = 50;
         public bool AutoStartLocalServer { get; set; }
         public int iMaxPathCharCount { get; set; } = 260;
+        [Category("Search")]
         public bool ReadExtraInfo { get; set; } = true;
+        [Category("Search")]
         public bool ReadDWG { get; set; } = true;
+        [Category("Search")]
         public bool FastSearch { get; set; }
+        [Category("Search")]
         public bool AllComponentPaths { get; set; }
+        [Category("Search")]
         public bool EqualName { get; set; } = true;
+        [Category("Search")]
         public bool TopLevel { get; set; }
+        [Category("Search")]
         public List<string> SearchIgnoreList { get; set; }
         public bool AutoStartJobViewerOnSuccess { get; set; }
         public bool AutoStartJobViewerOnWarning { get; set; }

@@ -3,9 +3,6 @@ using System.Windows.Forms;
 using PeldaRix;
 using Xunit;
 
-// Windows Forms on Mono is not safe for controls made on several threads at once.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace PeldaRix.Tests
 {
     public class FirstFilesTests
