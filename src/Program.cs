@@ -1,5 +1,3 @@
-using FX64Lic;
-using PeldaRix;
 using PeldaRixDll;
 using Microsoft.VisualBasic.ApplicationServices;
 using System;

@@ -2,30 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Inv = Autodesk.Inventor.Interop;
-using VDF = Autodesk.DataManagement.Client.Framework;
-using FX64PI;
-using System.Reflection;
-using VaultServices;
 using Autodesk.Connectivity.WebServices;
-using System.Xml.Serialization;
 using PeldaRixDll;
 using PeldaRix.Dialogs;
-using TORDARIX_Vault;
-using TORDARIX_Log;
-using FX64Exceptions;
-using PeldaRixConfiguration;
-using TORDARIX_Explorer;
-using FX64PPompts;
-using TORDARIX_LicenceKey;
 using File = System.IO.File;
 using VaultFile = Autodesk.Connectivity.WebServices.File;
 
@@ -48,7 +33,7 @@ namespace PeldaRix
                     try
                     {
                         //Get associations and information for this file.
-                        FileAssociationArray fileAssociationRes = Vault.con.WebServiceManager.DocumentService.GetFileAssociationsByIds(
+                        FileAssocArray fileAssociationRes = Vault.con.WebServiceManager.DocumentService.GetFileAssociationsByIds(
                                                                                             new long[] { idw.Id },
                                                                                             FileAssociationTypeEnum.None,
                                                                                             false,

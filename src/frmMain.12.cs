@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -81,5 +80,23 @@ namespace PeldaRix {
         }
 
         private delegate void delegateShowPopupNotification(string sMessage, int iDuration, string sImage);
+
+        /// <summary>
+        /// The node whose image IterateNodes switches on the UI thread: dg to its "_Trans" image
+        /// (no drawings found), dh back to the plain one.
+        /// </summary>
+        private sealed class h {
+            public TreeNode oNode;
+
+            public void dg() {
+                oNode.ImageIndex++;
+                oNode.SelectedImageIndex = oNode.ImageIndex;
+            }
+
+            public void dh() {
+                oNode.ImageIndex--;
+                oNode.SelectedImageIndex = oNode.ImageIndex;
+            }
+        }
     }
 }

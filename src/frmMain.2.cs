@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -9,15 +8,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.VDF;
-using FX64Info;
 using FX64Lic;
 using PeldaRix.Dialogs;
-using PeldaRix.Properties;
 using PeldaRixDll;
 
 
@@ -65,7 +59,7 @@ namespace PeldaRix
         private bool bSearchComponentPaths = false;
         private bool bFileNameEqual = false;
         private bool bSearchOnlyTopLevel = false;
-        private TORDARIX_Vault _vault = null;
+        private FX64_Vault _vault = null;
         private bool bCheckForCheckedOutVaultFiles = true;
         private string sTrialMessageSelectFunctions = "";
         private string sTrialMessageCheckItems = "";

@@ -4,15 +4,10 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using TORDARIX_Admin;
 using PeldaRixDll;
-using TORDARIX_Info;
-using TORDARIX_Explorer;
 using Autodesk.Connectivity.WebServices;
 using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
 using Autodesk.DataManagement.Client.Framework.Library;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Entities;
 
 
 namespace PeldaRix

@@ -1,27 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using FX64_Explorer;
-using System.Data;
 using System.Text;
 using System.IO;
 using System.Linq;
-using System.Data.OleDb;
 using System.Xml.Serialization;
-using System.Runtime.InteropServices;
-using System.Runtime.Serialization.Formatters.Binary;
-using System.Reflection;
 using Inventor;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Autodesk.Connectivity.WebServices;
-using Autodesk.Connectivity.WebServicesTools;
-using Autodesk.Connectivity.WebService.Util;
-using Ionic.Zip;
-using Ionic.Zlib;
-using System.IO.Pipes;
-using FX64_Info;
 using PeldaRixDll;
+using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {

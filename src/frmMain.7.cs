@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using System.Xml.Serialization;
-using System.Threading;
-using System.Reflection;
 using System.Linq;
 using PeldaRixDll;
 
 using Inventor;
+using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 
 namespace PeldaRix

@@ -8,19 +8,14 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Connectivity.WebServices;
-using FX64_Explorer;
-using FX64_Info;
-using PeldaRixConfiguration;
 using PeldaRixDll;
-using PeldaRixJobViewer;
 using File = System.IO.File;
+using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {
 	public partial class frmMain : Form
 	{
-		internal FX64_Vault Vault { get; }
-
 		/// <summary>
 		/// Opens the drawing with Apprentice and records which component it references in
 		/// _drawingReferences, together with the sheet format, orientation and count of its first
@@ -553,9 +548,9 @@ namespace PeldaRix
 							Invoke(method4, args);
 							if (!GetFileDrawingsDLL((Autodesk.Connectivity.WebServices.File)nodeState.oNode.Tag))
 							{
-								// Image indices are paired: an even index marks a node without
-								// drawings and an odd one a node with drawings. The icon is
-								// switched only when it disagrees with the result.
+								// Image indices are paired: an even index marks a node with
+								// drawings and an odd one (the "_Trans" image) a node without.
+								// The icon is switched only when it disagrees with the result.
 								bool flag = nodeState.oNode.ImageIndex % 2 == 0;
 								if (flag)
 								{
@@ -851,70 +846,6 @@ namespace PeldaRix
 			readMessageFile(e.FullPath);
 		}
 
-		private string _tspLabel1;
-
-		private string _tspLabel13;
-
-		private string _tspLabel31;
-
-		private string _tspLabel32;
-
-		private string _tspLabel34;
-
-		private ToolStripStatusLabel tspLabel1;
-
-		private ToolStripProgressBar tspProgressBar1;
-
-		private ToolStripStatusLabel tspLabel3;
-
-		private string _noString;
-
-		private string _lockedString;
-
-		private string _checkedOutString;
-
-		private Button cmdAbortSearch;
-
-		private Inventor.ApprenticeServerDrawingDocument _drawing;
-
-		private TabPage tabProject;
-
-		private TabPage tabFolder;
-
 		private frmMain.GetDrawingsFinished r;
-
-		private TreeView trvAssembly;
-
-		private FX64_ListView lvwDrawings;
-
-		private ColumnHeader Orientation;
-
-		private ListView lvwServer;
-
-		private List<string> sComponentsPaths;
-
-		private Inventor.ApprenticeServerComponent _apprentice;
-
-		private FX64AutoConverterSettings _converterSettings;
-
-		private string _serverExchangeFolder;
-
-		private bool bSearchDWG;
-
-		private FileAndReference _currentFileAndReference;
-
-		private List<FileAndReference> _drawingReferences;
-
-		private int _nodesCount;
-
-		private int _currentNodeIndex;
-
-		private FX64JobReport _reportClass;
-
-		private List<string> nameFilter;
-
-		private long lastread;
-
-		public TabPage SelectedTab { get; set; }
 	}
 }

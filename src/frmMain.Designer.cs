@@ -1,21 +1,7 @@
-using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using TORDARIX;
-using TORDARIX.PeldaRix;
-using PeldaRix.Properties;
-using PeldaRixConfiguration;
-using PeldaRixDll;
-using PeldaRixDll.IJ;
-using PeldaRixDll.NETSelectionSet;
-using PeldaRixDll.NETSelectionSet.Vault;
-using PeldaRixJobViewer;
-using Environment = System.Environment;
 
 namespace PeldaRix
 {
@@ -91,7 +77,7 @@ namespace PeldaRix
 			this.labDrawingFullName = new Label();
 			this.splitFilesTab = new SplitContainer();
 			this.trvAssembly = new TreeView();
-			this.lvwDrawings = new TORDARIX_ListView();
+			this.lvwDrawings = new FX64_ToolLib.FX64_ListView();
 			this.Datei = new ColumnHeader();
 			this.Blätter = new ColumnHeader();
 			this.Format = new ColumnHeader();
@@ -152,7 +138,7 @@ namespace PeldaRix
 			this.trvFolders = new TreeView();
 			this.ctxSearchVault = new ContextMenuStrip(this.components);
 			this.searchVaultToolStripMenuItem = new ToolStripMenuItem();
-			this.lvwFiles = new TORDARIX_ListView();
+			this.lvwFiles = new FX64_ToolLib.FX64_ListView();
 			this.clmFileName = new ColumnHeader();
 			this.clmVersion = new ColumnHeader();
 			this.clmCreatedBy = new ColumnHeader();
@@ -697,6 +683,9 @@ namespace PeldaRix
 			this.lvwDrawings.ItemCheck += this.lvwDrawings_ItemCheck;
 			this.lvwDrawings.MouseLeave += this.lvwDrawings_MouseLeave;
 			this.lvwDrawings.MouseMove += this.lvwDrawings_MouseMove;
+			this.lvwDrawings.DragDrop += this.lvwDrawings_DragDrop;
+			this.lvwDrawings.DragEnter += this.lvwDrawings_DragEnter;
+			this.lvwDrawings.ItemChecked += this.lvwDrawings_ItemChecked;
 			this.Datei.Text = "Datei";
 			this.Datei.Width = 601;
 			this.Blätter.Text = "Blätter";
@@ -1292,6 +1281,7 @@ namespace PeldaRix
 			this.lvwFiles.TabIndex = 15;
 			this.lvwFiles.UseCompatibleStateImageBehavior = false;
 			this.lvwFiles.View = View.Details;
+			this.lvwFiles.ItemSelectionChanged += this.lvwFiles_ItemSelectionChanged;
 			this.clmFileName.Text = "Dateiname";
 			this.clmFileName.Width = 217;
 			this.clmVersion.Text = "Version";

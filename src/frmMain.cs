@@ -1,14 +1,9 @@
 using Autodesk.Connectivity.WebServices;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.Properties;
-using Autodesk.DataManagement.Client.Framework.Vault.Currency.VaultRoots;
-using FX64_Apprentice;
 using FX64_ToolLib;
 using PeldaRixDll;
-using PeldaRixJobViewer;
 using Inventor;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -19,11 +14,7 @@ using System.Windows.Forms;
 using BOM = Autodesk.Connectivity.WebServices.BOM;
 using File = Autodesk.Connectivity.WebServices.File;
 using Path = System.IO.Path;
-using Point = System.Drawing.Point;
-using Process = System.Diagnostics.Process;
-using Task = System.Threading.Tasks.Task;
-using ThreadWithState = PeldaRixDll.ThreadWithState;
-using Timer = System.Timers.Timer;
+using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {
@@ -257,9 +248,9 @@ namespace PeldaRix
         private ToolStripTextBox txtFilter;
         private ContextMenuStrip ctxSearchVault;
         private ToolStripMenuItem searchVaultToolStripMenuItem;
-        private FX64_Explorer.FX64_Explorercontrol ctlFilelistExplore;
-        private FX64_Explorer.FX64_Explorercontrol ctlProjectExplorer;
-        private FX64_Explorer.FX64_Explorercontrol ctlFolderExplorer;
+        private TORDARIX_Explorer.TORDARIX_Explorercontrol ctlFilelistExplore;
+        private TORDARIX_Explorer.TORDARIX_Explorercontrol ctlProjectExplorer;
+        private TORDARIX_Explorer.TORDARIX_Explorercontrol ctlFolderExplorer;
         private ComboBox cmbVault;
         private System.Windows.Forms.Label labVault;
         private ComboBox cmbServer;

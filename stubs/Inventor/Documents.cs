@@ -253,10 +253,6 @@ namespace Inventor
     {
         public string FullFileName { get; internal set; }
     }
-
-    public class ForeignAttribute
-    {
-    }
 }
 
 namespace stdole
