@@ -118,6 +118,7 @@ namespace TORDARIX_Explorer
             string folder = isFile ? Path.GetDirectoryName(full) : full;
             TreeNodeCollection nodes = trvFolders.Nodes;
             TreeNode found = null;
+            trvFolders.BeginUpdate();
             while (true)
             {
                 TreeNode next = nodes.Cast<TreeNode>().FirstOrDefault(n => IsSameOrParent((string)n.Tag, folder));
@@ -128,9 +129,10 @@ namespace TORDARIX_Explorer
                 next.Expand();
                 nodes = next.Nodes;
             }
+            if (found != null && trvFolders.SelectedNode != found) trvFolders.SelectedNode = found;
+            trvFolders.EndUpdate();
             if (found == null) return;
-            if (trvFolders.SelectedNode == found) FillFiles();
-            else trvFolders.SelectedNode = found;
+            FillFiles();
             if (isFile)
                 foreach (ListViewItem item in lvwFiles.Items)
                     item.Selected = string.Equals((string)item.Tag, full, StringComparison.OrdinalIgnoreCase);
