@@ -58,7 +58,7 @@ namespace PeldaRix_JobViewer
             ShowReport();
         }
 
-        private JobLog SelectedLog => lvwJobs.SelectedItems.Count > 0 ? (JobLog)lvwJobs.SelectedItems[0].Tag : null;
+        private JobLog SelectedLog => (JobLog)lvwJobs.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Selected)?.Tag;
 
         private void ShowReport()
         {
