@@ -52,6 +52,10 @@ namespace PeldaRix
             // check for the existence of a SplashFormType
             if (SplashFormType == null) { throw new Exception("SplashFormType is null!"); }
 
+            // Mono's window system belongs to the first thread that makes a window. One made here
+            // first keeps it on the calling (main) thread, which a second instance's hand-off needs.
+            using (Control mainThreadWindow = new Control()) { mainThreadWindow.CreateControl(); }
+
             // setup thread properties
             tSplashThread = new Thread(delegate () { CreateInstance(SplashFormType); System.Windows.Forms.Application.Run(oSplashDialog); });
             // Background thread so a splash that is never closed does not keep the process alive
