@@ -152,7 +152,8 @@ namespace PeldaRixDll
         public int RestartLimit { get; set; }
         public FX64VaultAccess VaultAccess { get; set; } = new FX64VaultAccess();
         public bool CreatedFromVaultJob { get; set; }
-        public List<string> Comment { get; set; }
+        /// <summary>Null when there is none (an array stays null through XML).</summary>
+        public string[] Comment { get; set; }
 
         /// <summary>A new job's name: its time and assembly, unique and safe as a file and folder name.</summary>
         public static string GetJobName(DateTime now, string assemblyFile)

@@ -802,9 +802,9 @@ namespace PeldaRix
 					FolderSource = "";
 					try
 					{
-						// Only server files whose path equals a drawing's FileState.File are
-						// placed. Any other file leaves FolderSource empty and is skipped.
-						FolderSource = oCurrentJob.DrawingFiles.OfType<InventorFile>().FirstOrDefault( x => x.FileState.File == file ).FileState.File;
+						// Only server files that are a drawing's output are placed, under that
+						// drawing's folder. Any other file leaves FolderSource empty and is skipped.
+						FolderSource = oCurrentJob.DrawingFiles.OfType<InventorFile>().FirstOrDefault( x => oCurrentJob.GetPrintFileName( x ).Equals( file ) ).FileState.File;
 					}
 					catch
 					{

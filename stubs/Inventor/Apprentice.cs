@@ -61,7 +61,7 @@ namespace Inventor
             {
                 string folder = Environment.GetEnvironmentVariable("PELDARIX_INVENTOR_PROJECTS");
                 if (string.IsNullOrEmpty(folder))
-                    folder = Path.Combine(Path.GetDirectoryName(typeof(ApprenticeServerComponent).Assembly.Location), "InventorProjects");
+                    folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InventorProjects");
                 return FullPath(folder, null);
             }
         }

@@ -39,7 +39,7 @@ namespace Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections
             {
                 string root = Environment.GetEnvironmentVariable("PELDARIX_VAULT_ROOT");
                 return Path.GetFullPath(string.IsNullOrEmpty(root)
-                    ? Path.Combine(Path.GetDirectoryName(typeof(Connection).Assembly.Location), "Vaults") : root);
+                    ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Vaults") : root);
             }
         }
 

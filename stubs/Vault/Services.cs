@@ -144,6 +144,9 @@ namespace Autodesk.Connectivity.WebServices
 
         public File GetFileById(long fileId) => store.FileOf(store.FilePath(fileId));
 
+        /// <summary>The content of a file (what the job server fetches for a Vault job).</summary>
+        public byte[] DownloadFile(long fileId) => System.IO.File.ReadAllBytes(store.FilePath(fileId));
+
         public File GetLatestFileByMasterId(long masterId) => GetFileById(masterId - (1L << 48));
 
         /// <summary>An assembly's BOM from its Ref lines ("reference" overrides the component); null for other files.</summary>

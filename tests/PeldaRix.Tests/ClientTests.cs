@@ -94,6 +94,42 @@ namespace PeldaRix.Tests
         }
 
         [Fact]
+        public void FinishedJobIsCopiedToTheTargetAndAnalysed()
+        {
+            ShowForm();
+            string exchange = Path.Combine(folder, "Exchange"), jobs = Path.Combine(exchange, "Jobs"), target = Path.Combine(folder, "Target");
+            foreach (string part in new[] { "Status", "JobLogs", "FailedJobs" }) Directory.CreateDirectory(Path.Combine(exchange, part));
+            typeof(frmMain).GetField("_serverExchangeFolder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, exchange);
+            typeof(frmMain).GetField("useSubfolder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, true);
+            Field<FX64AutoConverterSettings>("_converterSettings").DefaultConverterTarget = target;
+
+            // The job as the client sent it, and as the job server wrote it back with its output.
+            var job = new Job { JobName = "Job_1", ServerJobDirectory = jobs, TargetDirectory = target + "\\Job_1\\" };
+            Field<System.Collections.Generic.List<Job>>("oUnfinishedJobs").Add(job);
+            string pdf = Path.Combine(jobs, "Job_1", "PDF", "Frame.pdf");
+            Write(pdf.Substring(folder.Length + 1), "");
+            var drawing = new InventorFile(Path.Combine(folder, "Workspace", "Frame.idw"), 1);
+            drawing.ExportedFiles.Add(new FileAndStatus { File = pdf, Status = SuccessEnum.Success });
+            var finished = new Job { JobName = "Job_1", ServerJobDirectory = jobs, TargetDirectory = job.TargetDirectory };
+            finished.DrawingFiles.Add(drawing);
+            finished.PDFSettings.Activated = true;
+            FX64Serialization.writeXML(finished, Path.Combine(exchange, "JobLogs", "Job_1.xml"));
+
+            MethodInfo read = typeof(frmMain).GetMethod("readMessageFile", BindingFlags.Instance | BindingFlags.NonPublic);
+            string status = Path.Combine(exchange, "Status", "MessageFile.txt");
+            foreach (string state in new[] { "Proceeding#u#d#0/1", "Finished#u#d#1/1" })
+            {
+                File.WriteAllText(status, System.Net.Dns.GetHostName() + ";Online%Job_1#" + state + "|" + jobs);
+                read.Invoke(form, new object[] { status });
+            }
+
+            Assert.True(File.Exists(Path.Combine(target, "Job_1", "PDF", "Frame.pdf")));
+            Assert.Equal(AnalysisResultEnum.FullSuccess, Field<Job>("oCurrentJob").JobSuccess);
+            Assert.Empty(Field<System.Collections.Generic.List<Job>>("oUnfinishedJobs"));
+            Assert.True(Pump(() => Field<ListView>("lvwFinishedJobs").Items.Cast<ListViewItem>().Any(i => i.Text.Contains("Job_1"))));
+        }
+
+        [Fact]
         public void JobViewerListsTheNewestLogsFirstWithinTheLimit()
         {
             string logs = Path.Combine(folder, "JobLogs"), failed = Path.Combine(folder, "FailedJobs");
