@@ -152,8 +152,14 @@ namespace PeldaRixDll
         public int RestartLimit { get; set; }
         public FX64VaultAccess VaultAccess { get; set; } = new FX64VaultAccess();
         public bool CreatedFromVaultJob { get; set; }
-        /// <summary>Null when there is none (an array stays null through XML).</summary>
-        public string[] Comment { get; set; }
+        private string[] comment;
+
+        /// <summary>Null when there is none: an empty list (as some XML readers make) counts as none.</summary>
+        public string[] Comment
+        {
+            get => comment;
+            set => comment = value != null && value.Length > 0 ? value : null;
+        }
 
         /// <summary>A new job's name: its time and assembly, unique and safe as a file and folder name.</summary>
         public static string GetJobName(DateTime now, string assemblyFile)
