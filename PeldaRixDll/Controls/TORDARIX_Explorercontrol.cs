@@ -142,8 +142,7 @@ namespace TORDARIX_Explorer
         {
             string p = parent.TrimEnd('/', '\\');
             return string.Equals(p, path.TrimEnd('/', '\\'), StringComparison.OrdinalIgnoreCase)
-                || path.StartsWith(p + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)
-                || p.Length == 0 && path.StartsWith(parent);
+                || path.StartsWith(p + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
 
         private TreeNode FolderNode(string path, string text)
