@@ -17,16 +17,17 @@ namespace PeldaRixDll
 
     /// <summary>
     /// A job's result: FullSuccess, PartialSuccess and Failed are the client's analysis of the
-    /// copied output; the conversion values and error are the job server's own verdict.
+    /// copied output; the conversion names are the job server's names for the same results, and
+    /// error is its own.
     /// </summary>
     public enum AnalysisResultEnum
     {
         FullSuccess,
         PartialSuccess,
         Failed,
-        conversionSuccessful,
-        conversionIncomplete,
-        conversionFailed,
+        conversionSuccessful = FullSuccess,
+        conversionIncomplete = PartialSuccess,
+        conversionFailed = Failed,
         error
     }
 

@@ -26,7 +26,7 @@ namespace PeldaRix
 
         public static string LicencePath => Path.Combine(ProgramFolder, "PeldaRix.lic");
 
-        public static FX64VaultLoginList VaultLoginList { get; set; }
+        public static FX64VaultLoginList VaultLoginList { get; set; } = new FX64VaultLoginList();
 
         /// <summary>Starts a new log file for this run in Log/ beside the program.</summary>
         public static void NextLog()
@@ -104,7 +104,7 @@ namespace PeldaRix
         /// <summary>The running Inventor, or null: no Inventor runs on this machine.</summary>
         public static Inventor.Application GetRunningInventor() => null;
 
-        /// <summary>Loads the saved Vault logins; leaves VaultLoginList null when the file is missing or unreadable.</summary>
+        /// <summary>Loads the saved Vault logins; an empty list stays when the file is missing or unreadable.</summary>
         public static void LoadVaultLoginList(string file)
         {
             try

@@ -224,6 +224,7 @@ namespace PeldaRix
 													case "Failed":
 														{
 															FX64_Utility.Log( "Job failed" );
+															allTargetFolders = new List<string>();
 															Console.WriteLine( "Failed" );
 															eSubItem.ImageIndex = 6;
 															oUnfinishedJobs.Remove( oCurrentJob );
@@ -821,7 +822,7 @@ namespace PeldaRix
 						//Create Sources folder on target if it does not already exist
 						FolderTarget = System.IO.Path.GetDirectoryName( FolderSource );
 						//remove Directory root or UNC part
-						FolderTarget = FolderTarget.Replace( System.IO.Path.GetPathRoot( FolderTarget ), oJob.TargetDirectory +  @"\" );
+						FolderTarget = oJob.TargetDirectory + @"\" + FolderTarget.Substring( System.IO.Path.GetPathRoot( FolderTarget ).Length );
 						//add subfolder
 						FolderTarget = System.IO.Path.Combine( FolderTarget, SubFolder );
 

@@ -543,6 +543,7 @@ namespace PeldaRix
             chkUnsortiert.Visible = e.TabPage.Equals(tabFilelistSource) && tabContainer.SelectedTab.Equals(tabList);
             cmdRefreshVault.Visible = e.TabPage.Equals(tabPageFiles) && SelectedTab == tabVault;
             cmdRefresh.Visible = e.TabPage.Equals(tabPageFiles) && SelectedTab != tabVault;
+            cmdCancelTab0.Visible = !e.TabPage.Equals(tabPageFiles);
             cmdNext.Text = e.TabPage.Equals(tabPageJob) ? _myLanguage.GetString("cmdNext") : _myLanguage.GetString("cmdNextStep");
             // Back is active on the file page for the vault, project and list modes, and always on
             // the job page.
@@ -550,7 +551,7 @@ namespace PeldaRix
             
             cmdJobViewer.Visible = e.TabPage == this.tabPageJob;
             
-            chkRecurse_Folder.Visible = SelectedTab == tabFolder && e.TabPage == tabPageFiles;
+            chkRecurse_Folder.Visible = SelectedTab == tabFolder && e.TabPage == tabFolder_Source;
             
             
         }
@@ -604,8 +605,8 @@ namespace PeldaRix
         #region << Link >>
         private void lblLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            if (TORDARIX_Utility.Language=="Deutsch"){System.Diagnostics.Process.Start("http://www.plotvendor.example/");}
-            else {System.Diagnostics.Process.Start("http://www.plotvendor.example/index.php?lang=en");}
+            if (TORDARIX_Utility.Language=="Deutsch"){System.Diagnostics.Process.Start("explorer.exe", "http://www.plotvendor.example/");}
+            else {System.Diagnostics.Process.Start("explorer.exe", "http://www.plotvendor.example/index.php?lang=en");}
         }
         #endregion
         #region << Login >>
@@ -639,7 +640,7 @@ namespace PeldaRix
                 string target = Path.GetDirectoryName(lvwDrawings.Items[lvwDrawings.SelectedIndices[0]].Text);
                 if (target != "" && Directory.Exists(target))
                 {
-                    System.Diagnostics.Process.Start(target);
+                    System.Diagnostics.Process.Start("explorer.exe", target);
                 }
             }
         }
@@ -662,7 +663,7 @@ namespace PeldaRix
                 File.WriteAllText(sfd.FileName, sb.ToString());
                 if (File.Exists(sfd.FileName))
                 {
-                    System.Diagnostics.Process.Start(Path.GetDirectoryName(sfd.FileName));
+                    System.Diagnostics.Process.Start("explorer.exe", Path.GetDirectoryName(sfd.FileName));
                 }
             }
         }
@@ -686,7 +687,7 @@ namespace PeldaRix
                 File.WriteAllText(sfd.FileName, sb.ToString());
                 if (File.Exists(sfd.FileName))
                 {
-                    System.Diagnostics.Process.Start(Path.GetDirectoryName(sfd.FileName));
+                    System.Diagnostics.Process.Start("explorer.exe", Path.GetDirectoryName(sfd.FileName));
                 }
             }
         }

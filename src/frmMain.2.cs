@@ -384,9 +384,10 @@ namespace PeldaRix
             try
             {
                 this.tabContainer.SelectedTab = this.tabFolder;
-                // Selection of the drawing is deferred until the drawing list is filled;
-                // checkActiveDrawing then looks for _args[1] in lvwDrawings.
-                this.getDrawingsFinished += this.setActiveListViewWhenGetDrawingsFinished;
+                // The folder explorer is the folder tab's drawing list: it opens the drawing's
+                // folder with the drawing checked, and the job page follows.
+                this.ctlFolderExplorer.SetSelelectedPath(DrawingFilePath);
+                if (this.ctlFolderExplorer.SelectedFiles.Count > 0) this.cmdNext_Click(null, null);
             }
             catch (Exception exception)
             {
@@ -446,6 +447,7 @@ namespace PeldaRix
                 // switches to append mode; anything else leaves the current append setting
                 // unchanged.
                 this._fileListPath = args[0];
+                this.ctlFilelistExplore.SetSelelectedPath(args[0]);
                 if (args.Length > 1)
                 {
                     if (args[1].ToLower() == "append")

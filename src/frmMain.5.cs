@@ -206,11 +206,13 @@ namespace PeldaRix
                 // nothing.
                 if (trvFolders.Nodes != null && trvFolders.Nodes.Count > 0)
                 {
+                    trvFolders.BeginUpdate();
                     trvFolders.Nodes[0].Expand();
                     foreach (TreeNode node in trvFolders.Nodes[0].Nodes)
                     {
                         node.Expand();
                     }
+                    trvFolders.EndUpdate();
                 }
             }
             else
@@ -371,6 +373,9 @@ namespace PeldaRix
                                 }
                                 catch { }
                                 bSelectingNode = false;
+                                // A folder without sub-folders gets a dummy child, so that
+                                // expanding it raises BeforeExpand and lists its files.
+                                if (node.Nodes.Count == 0) node.Nodes.Add("dummy");
                                 node.Expand();
                             }
                             catch { }

@@ -302,13 +302,13 @@ namespace PeldaRix
             GetImagePropertiesDLL();
 
             // PreselectFiles is used once and then cleared. A drawing is checked when any entry
-            // contains, ignoring case, the name built from column 5 followed by ".dwg". Because
+            // contains, ignoring case, the name built from column 0 followed by ".dwg". Because
             // this is a substring test, an entry may be a full path. For example,
             // "C:\\out\\A100.dwg" contains "A100.dwg".
             if (PreselectFiles != null)
             {
                 foreach (ListViewItem drawing in lvwDrawings.Items)
-                    if (PreselectFiles.Any(s => s.IndexOf(FileNamingFX.GetFileNameWithOutExtension(drawing.SubItems[5].Text) + ".dwg", StringComparison.InvariantCultureIgnoreCase) >= 0))
+                    if (PreselectFiles.Any(s => s.IndexOf(FileNamingFX.GetFileNameWithOutExtension(drawing.SubItems[0].Text) + ".dwg", StringComparison.InvariantCultureIgnoreCase) >= 0))
                         drawing.Checked = true;
                 PreselectFiles = null;
             }

@@ -608,6 +608,17 @@ namespace PeldaRix
             AppSettings.bFolderOriented = SelectedTab == tabFolder;
             AppSettings.bFileList = SelectedTab == tabList;
 
+            // The selected Vault folder is recorded before the logins file is written.
+            if (SelectedTab == tabVault)
+            {
+                SaveSelectedVaultPath();
+                AppSettings.VaultProject = true;
+            }
+            else
+            {
+                AppSettings.VaultProject = false;
+            }
+
             //get last selected server for vault login
             if (TORDARIX_Utility.VaultLoginList != null)
             {
@@ -617,16 +628,6 @@ namespace PeldaRix
                 string logInFile = System.IO.Path.GetDirectoryName(_assembly.Location) + "\\FX64VaultLogins.xml";
                 TORDARIX_Utility.Log("Save Vault Logins to File " + logInFile);
                 TORDARIX_Utility.SaveVaultLoginList(logInFile); //save new changes in settings
-            }
-
-            if (SelectedTab == tabVault)
-            {
-                SaveSelectedVaultPath();
-                AppSettings.VaultProject = true;
-            }
-            else
-            {
-                AppSettings.VaultProject = false;
             }
 
             AppSettings.bVaultWindowsauthChecked = this.chkWinAuth.Checked;

@@ -84,7 +84,7 @@ namespace PeldaRix {
                 switch (e.Link.Name) {
                     case "Target Directory":
                         // Opens the parent folder of the target path, not the path itself.
-                        Process.Start(Path.GetDirectoryName(sTargetDirectory));
+                        Process.Start("explorer.exe", Path.GetDirectoryName(sTargetDirectory));
                         break;
 
                     case "Host":

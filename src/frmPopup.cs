@@ -117,7 +117,7 @@ namespace PeldaRix
 
             foreach (String item in selectedTargetFolders)
             {
-                Process.Start(item);
+                Process.Start("explorer.exe", item);
             }
             // Closes only after all folders were started.
             this.Close();

@@ -22,10 +22,10 @@ namespace TORDARIX_Explorer
         }
 
         private const string DummyNode = "…";
-        private readonly SplitContainer split;
-        private readonly TreeView trvFolders;
+        private SplitContainer split;
+        private TreeView trvFolders;
         public ListView lvwFiles;
-        private readonly ColumnHeader clmName, clmFolder, clmModified;
+        private ColumnHeader clmName, clmFolder, clmModified;
         private string fileSearchPattern = "*.*";
         private List<string> ignoreList;
         private bool recursiveFileSearch, showFoldersInListview;
@@ -33,29 +33,61 @@ namespace TORDARIX_Explorer
 
         public TORDARIX_Explorercontrol()
         {
-            split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 250 };
-            trvFolders = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
-            lvwFiles = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, HideSelection = false };
-            clmName = lvwFiles.Columns.Add("Name", 250);
-            clmFolder = lvwFiles.Columns.Add("Folder", 250);
-            clmModified = lvwFiles.Columns.Add("Modified", 130);
-            split.Panel1.Controls.Add(trvFolders);
-            split.Panel2.Controls.Add(lvwFiles);
-            Controls.Add(split);
-            trvFolders.BeforeExpand += (s, e) => FillChildren(e.Node);
-            trvFolders.AfterSelect += (s, e) => FillFiles();
-            lvwFiles.ItemActivate += (s, e) =>
-            {
-                if (lvwFiles.SelectedItems.Count == 1 && Directory.Exists((string)lvwFiles.SelectedItems[0].Tag))
-                    SetSelelectedPath((string)lvwFiles.SelectedItems[0].Tag);
-            };
+            InitializeComponent();
             foreach (string root in Environment.GetLogicalDrives())
                 trvFolders.Nodes.Add(FolderNode(root, root));
         }
 
+        private void InitializeComponent()
+        {
+            this.split = new SplitContainer();
+            this.trvFolders = new TreeView();
+            this.lvwFiles = new ListView();
+            this.clmName = new ColumnHeader();
+            this.clmFolder = new ColumnHeader();
+            this.clmModified = new ColumnHeader();
+            this.split.Dock = DockStyle.Fill;
+            this.split.SplitterDistance = 250;
+            this.split.Panel1.Controls.Add(this.trvFolders);
+            this.split.Panel2.Controls.Add(this.lvwFiles);
+            this.trvFolders.Dock = DockStyle.Fill;
+            this.trvFolders.HideSelection = false;
+            this.trvFolders.BeforeExpand += this.trvFolders_BeforeExpand;
+            this.trvFolders.AfterSelect += this.trvFolders_AfterSelect;
+            this.clmName.Text = "Name";
+            this.clmName.Width = 250;
+            this.clmFolder.Text = "Folder";
+            this.clmFolder.Width = 250;
+            this.clmModified.Text = "Modified";
+            this.clmModified.Width = 130;
+            this.lvwFiles.Columns.AddRange(new ColumnHeader[] { this.clmName, this.clmFolder, this.clmModified });
+            this.lvwFiles.Dock = DockStyle.Fill;
+            this.lvwFiles.View = View.Details;
+            this.lvwFiles.FullRowSelect = true;
+            this.lvwFiles.HideSelection = false;
+            this.lvwFiles.ItemActivate += this.lvwFiles_ItemActivate;
+            this.Controls.Add(this.split);
+        }
+
+        private void trvFolders_BeforeExpand(object sender, TreeViewCancelEventArgs e)
+        {
+            FillChildren(e.Node);
+        }
+
+        private void trvFolders_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            FillFiles();
+        }
+
+        private void lvwFiles_ItemActivate(object sender, EventArgs e)
+        {
+            if (lvwFiles.SelectedItems.Count == 1 && Directory.Exists((string)lvwFiles.SelectedItems[0].Tag))
+                SetSelelectedPath((string)lvwFiles.SelectedItems[0].Tag);
+        }
+
         public DisplayLanguageEnum DisplayLanguage
         {
-            get => displayLanguage;
+            get { return displayLanguage; }
             set
             {
                 displayLanguage = value;
@@ -68,49 +100,57 @@ namespace TORDARIX_Explorer
 
         public string FileSearchPattern
         {
-            get => fileSearchPattern;
-            set { fileSearchPattern = value; FillFiles(); }
+            get { return fileSearchPattern; }
+            set { if (fileSearchPattern == value) return; fileSearchPattern = value; FillFiles(); }
         }
 
         public List<string> IgnoreList
         {
-            get => ignoreList;
-            set { ignoreList = value; FillFiles(); }
+            get { return ignoreList; }
+            set { if (ignoreList != null && value != null && ignoreList.SequenceEqual(value)) return; ignoreList = value; FillFiles(); }
         }
 
         public bool RecursiveFileSearch
         {
-            get => recursiveFileSearch;
+            get { return recursiveFileSearch; }
             set { recursiveFileSearch = value; FillFiles(); }
         }
 
         public bool MultiSelect
         {
-            get => lvwFiles.MultiSelect;
-            set => lvwFiles.MultiSelect = value;
+            get { return lvwFiles.MultiSelect; }
+            set { lvwFiles.MultiSelect = value; }
         }
 
         public bool ShowCheckboxesInListview
         {
-            get => lvwFiles.CheckBoxes;
-            set => lvwFiles.CheckBoxes = value;
+            get { return lvwFiles.CheckBoxes; }
+            set { lvwFiles.CheckBoxes = value; }
         }
 
         public bool ShowFoldersInListview
         {
-            get => showFoldersInListview;
+            get { return showFoldersInListview; }
             set { showFoldersInListview = value; FillFiles(); }
         }
 
         /// <summary>The selected folder; "" when none is.</summary>
-        public string SelectedPath => trvFolders.SelectedNode?.Tag as string ?? "";
+        public string SelectedPath
+        {
+            get { return trvFolders.SelectedNode == null ? "" : (string)trvFolders.SelectedNode.Tag; }
+        }
 
         /// <summary>The full paths of the checked (with check boxes) or selected files.</summary>
-        public List<string> SelectedFiles =>
-            lvwFiles.Items.Cast<ListViewItem>().Where(item => ShowCheckboxesInListview ? item.Checked : item.Selected)
-            .Select(item => (string)item.Tag).Where(System.IO.File.Exists).ToList();
+        public List<string> SelectedFiles
+        {
+            get
+            {
+                return lvwFiles.Items.Cast<ListViewItem>().Where(item => ShowCheckboxesInListview ? item.Checked : item.Selected)
+                    .Select(item => (string)item.Tag).Where(System.IO.File.Exists).ToList();
+            }
+        }
 
-        /// <summary>Selects a folder, or a file's folder and the file.</summary>
+        /// <summary>Selects a folder, or a file's folder and the file (checked too, for SelectedFiles).</summary>
         public void SetSelelectedPath(string path)
         {
             string full = Path.GetFullPath(path);
@@ -135,7 +175,7 @@ namespace TORDARIX_Explorer
             FillFiles();
             if (isFile)
                 foreach (ListViewItem item in lvwFiles.Items)
-                    item.Selected = string.Equals((string)item.Tag, full, StringComparison.OrdinalIgnoreCase);
+                    item.Selected = item.Checked = string.Equals((string)item.Tag, full, StringComparison.OrdinalIgnoreCase);
         }
 
         private static bool IsSameOrParent(string parent, string path)
@@ -152,7 +192,10 @@ namespace TORDARIX_Explorer
             return node;
         }
 
-        private bool Ignored(string folder) => TORDARIX_Utility.PathContainsIgnoredFolder(Path.Combine(folder, "x"), ignoreList);
+        private bool Ignored(string folder)
+        {
+            return TORDARIX_Utility.PathContainsIgnoredFolder(Path.Combine(folder, "x"), ignoreList);
+        }
 
         private IEnumerable<string> SubFolders(string folder)
         {
@@ -160,7 +203,11 @@ namespace TORDARIX_Explorer
             {
                 return Directory.GetDirectories(folder).Where(d => !Ignored(d)).OrderBy(d => d, StringComparer.OrdinalIgnoreCase).ToList();
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (IOException)
+            {
+                return Enumerable.Empty<string>();
+            }
+            catch (UnauthorizedAccessException)
             {
                 return Enumerable.Empty<string>();
             }
@@ -183,11 +230,17 @@ namespace TORDARIX_Explorer
             {
                 files = patterns.SelectMany(p => Directory.GetFiles(folder, p.Trim())).Distinct().ToList();
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (IOException)
             {
                 files = Enumerable.Empty<string>();
             }
-            return recursiveFileSearch ? files.Concat(SubFolders(folder).SelectMany(MatchingFiles)) : files;
+            catch (UnauthorizedAccessException)
+            {
+                files = Enumerable.Empty<string>();
+            }
+            if (!recursiveFileSearch) return files;
+            // Linked folders are not followed: a link to a parent would loop.
+            return files.Concat(SubFolders(folder).Where(sub => (System.IO.File.GetAttributes(sub) & FileAttributes.ReparsePoint) == 0).SelectMany(MatchingFiles));
         }
 
         private void FillFiles()

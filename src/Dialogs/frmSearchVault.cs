@@ -17,7 +17,6 @@ namespace PeldaRix.Dialogs
     public class frmSearchVault : Form
     {
         private readonly frmMain owner;
-        private readonly WebServiceManager serviceManager;
 
         private TextBox txtSearch;
         private Button cmdSearch;
@@ -28,8 +27,8 @@ namespace PeldaRix.Dialogs
 
         public frmSearchVault(frmMain owner, WebServiceManager serviceManager)
         {
+            // The search reads the main window's connection each time, so a new login is used.
             this.owner = owner;
-            this.serviceManager = serviceManager;
             InitializeComponent();
             bool german = TORDARIX_Utility.Language == "Deutsch";
             this.Text = german ? "Vault durchsuchen" : "Search Vault";
@@ -42,6 +41,7 @@ namespace PeldaRix.Dialogs
         internal List<Tuple<string, Autodesk.Connectivity.WebServices.File>> Search(string text)
         {
             var found = new List<Tuple<string, Autodesk.Connectivity.WebServices.File>>();
+            WebServiceManager serviceManager = owner.Vault.con.WebServiceManager;
             var folders = new Stack<Tuple<string, Folder>>();
             Folder root = serviceManager.DocumentService.GetFolderRoot();
             folders.Push(Tuple.Create(root.Name, root));
