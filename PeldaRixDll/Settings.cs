@@ -51,6 +51,7 @@ namespace PeldaRixDll
         [Category("Search")]
         public bool TopLevel { get; set; }
         [Category("Search")]
+        [Editor("System.Windows.Forms.Design.StringCollectionEditor, System.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(System.Drawing.Design.UITypeEditor))]
         public List<string> SearchIgnoreList { get; set; }
         public bool AutoStartJobViewerOnSuccess { get; set; }
         public bool AutoStartJobViewerOnWarning { get; set; }
@@ -124,6 +125,7 @@ namespace PeldaRixDll
         NumberSuffix
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class FX64NamingRule
     {
         public FX64NamingRulesEnum NamingRule { get; set; }
@@ -149,6 +151,7 @@ namespace PeldaRixDll
     }
 
     /// <summary>The printer part of the settings and of a job.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class FX64PlotterSettings
     {
         public bool Activated { get; set; }
@@ -184,9 +187,13 @@ namespace PeldaRixDll
         public bool AllColorsBlack { get; set; }
         public bool PrintToFile { get; set; }
 
-        public override string ToString() => ConfigurationName;
+        public override string ToString()
+        {
+            return ConfigurationName;
+        }
     }
 
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class FX64PaperSize
     {
         /// <summary>"" means the printer's default.</summary>
@@ -194,6 +201,7 @@ namespace PeldaRixDll
     }
 
     /// <summary>A watermark printed on the output: colour, font size, lines, style, opacity, angle.</summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class TORDARIX_WatermarkDefinition
     {
         public enum WatermarkTypeEnum
@@ -223,12 +231,13 @@ namespace PeldaRixDll
 
         public int ColorArgb
         {
-            get => Color.ToArgb();
-            set => Color = Color.FromArgb(value);
+            get { return Color.ToArgb(); }
+            set { Color = Color.FromArgb(value); }
         }
 
         public float FontSize { get; set; }
         /// <summary>The lines; "&lt;prompt&gt;" marks a value the user is asked for.</summary>
+        [Editor("System.Windows.Forms.Design.StringArrayEditor, System.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(System.Drawing.Design.UITypeEditor))]
         public string[] Text { get; set; }
         public bool Bold { get; set; }
         public bool Italic { get; set; }
