@@ -12,13 +12,16 @@ namespace PeldaRixDll
     /// <summary>Writes to the program's log (the same sink as TORDARIX_Utility.Log).</summary>
     public static class Log
     {
-        public static void Write(string message) => TORDARIX_Utility.Log(message);
+        public static void Write(string message)
+        {
+            TORDARIX_Utility.Log(message);
+        }
     }
 
     public static class PeldaRixVersion
     {
         /// <summary>The build of this library.</summary>
-        public static string PlotVersionLong => typeof(PeldaRixVersion).Assembly.GetName().Version.ToString();
+        public static string PlotVersionLong { get { return typeof(PeldaRixVersion).Assembly.GetName().Version.ToString(); } }
     }
 
     public static class FX64Serialization
@@ -85,7 +88,9 @@ namespace PeldaRixDll
 
     public static class FileNamingFX
     {
-        public static string GetFileNameWithOutExtension(string path) =>
-            Path.Combine(Path.GetDirectoryName(path) ?? "", Path.GetFileNameWithoutExtension(path));
+        public static string GetFileNameWithOutExtension(string path)
+        {
+            return Path.Combine(Path.GetDirectoryName(path) ?? "", Path.GetFileNameWithoutExtension(path));
+        }
     }
 }

@@ -56,7 +56,10 @@ namespace PeldaRixDll
         public int NumberOfCopies { get; set; }
         public List<FileAndStatus> ExportedFiles { get; set; } = new List<FileAndStatus>();
 
-        public override string ToString() => FileState.File;
+        public override string ToString()
+        {
+            return FileState.File;
+        }
     }
 
     /// <summary>A drawing in a Vault: the server fetches it by id (FileState.File is then its local copy).</summary>
@@ -89,14 +92,25 @@ namespace PeldaRixDll
             this.files = files.Select(Normalize).ToList();
         }
 
-        private static string Normalize(string path) => (path ?? "").Replace('\\', '/');
+        private static string Normalize(string path)
+        {
+            return (path ?? "").Replace('\\', '/');
+        }
 
-        public override bool Equals(object obj) =>
-            obj is string path && files.Contains(Normalize(path), StringComparer.OrdinalIgnoreCase);
+        public override bool Equals(object obj)
+        {
+            return obj is string && files.Contains(Normalize((string)obj), StringComparer.OrdinalIgnoreCase);
+        }
 
-        public override int GetHashCode() => files.Count;
+        public override int GetHashCode()
+        {
+            return files.Count;
+        }
 
-        public override string ToString() => string.Join(";", files);
+        public override string ToString()
+        {
+            return string.Join(";", files);
+        }
     }
 
     /// <summary>A conversion job: written to the job server's IncomingJobs, returned in JobLogs or FailedJobs.</summary>
@@ -158,8 +172,8 @@ namespace PeldaRixDll
         /// <summary>Null when there is none: an empty list (as some XML readers make) counts as none.</summary>
         public string[] Comment
         {
-            get => comment;
-            set => comment = value != null && value.Length > 0 ? value : null;
+            get { return comment; }
+            set { comment = value != null && value.Length > 0 ? value : null; }
         }
 
         /// <summary>A new job's name: its time and assembly, unique and safe as a file and folder name.</summary>
@@ -171,7 +185,10 @@ namespace PeldaRixDll
         }
 
         /// <summary>The job as the server wrote it back (JobLogs or FailedJobs).</summary>
-        public static Job UpdateFromJobFile(string xmlPath) => FX64Serialization.readXML<Job>(xmlPath);
+        public static Job UpdateFromJobFile(string xmlPath)
+        {
+            return FX64Serialization.readXML<Job>(xmlPath);
+        }
 
         /// <summary>"processed/total" drawings.</summary>
         public string GetJobProgress()
@@ -181,7 +198,10 @@ namespace PeldaRixDll
         }
 
         /// <summary>The server output files of a drawing, as the job server recorded them.</summary>
-        public PrintFileNames GetPrintFileName(InventorFile file) => new PrintFileNames(file.ExportedFiles.Select(f => f.File));
+        public PrintFileNames GetPrintFileName(InventorFile file)
+        {
+            return new PrintFileNames(file.ExportedFiles.Select(f => f.File));
+        }
     }
 
     public static class FX64_JobAnalysis
@@ -207,7 +227,7 @@ namespace PeldaRixDll
         /// <summary>The log's file name.</summary>
         public string JobName { get; set; }
         public DateTime CreationTime { get; set; }
-        public string ClientMachine => FinishedJob?.ClientMachine ?? "";
+        public string ClientMachine { get { return FinishedJob == null ? "" : FinishedJob.ClientMachine ?? ""; } }
         /// <summary>The job read from the log; null when the log can't be read.</summary>
         public Job FinishedJob { get; set; }
         internal string Folder;

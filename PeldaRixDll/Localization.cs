@@ -44,6 +44,10 @@ namespace PeldaRixDll
         }
 
         /// <summary>The text for a key; the key itself when there is none.</summary>
-        public string GetString(string key) => texts.TryGetValue(key, out string[] text) ? text[language] : key;
+        public string GetString(string key)
+        {
+            string[] text;
+            return texts.TryGetValue(key, out text) ? text[language] : key;
+        }
     }
 }

@@ -14,14 +14,24 @@ namespace PeldaRixDll
         private readonly List<string> recipients = new List<string>();
         private readonly List<string> attachments = new List<string>();
 
-        public void AddRecipientTo(string address) => recipients.Add(address);
+        public void AddRecipientTo(string address)
+        {
+            recipients.Add(address);
+        }
 
-        public void AddAttachment(string filePath) => attachments.Add(filePath);
+        public void AddAttachment(string filePath)
+        {
+            attachments.Add(filePath);
+        }
+
+        private static string Quote(string s)
+        {
+            return "\"" + (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
 
         /// <summary>Throws when no mail program can be opened.</summary>
         public void SendMailPopup(string subject, string body)
         {
-            string Quote(string s) => "\"" + (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             string arguments = "--utf8 --subject " + Quote(subject) + " --body " + Quote(body)
                 + string.Concat(attachments.Select(a => " --attach " + Quote(a)))
                 + string.Concat(recipients.Select(r => " " + Quote(r)));

@@ -15,16 +15,21 @@ namespace PeldaRix
         private static string logFile;
 
         /// <summary>The folder of the program: every library and Config/ lie beside PeldaRix.exe.</summary>
-        internal static string ProgramFolder => Path.GetDirectoryName(typeof(TORDARIX_Utility).Assembly.Location);
+        internal static string ProgramFolder { get { return Path.GetDirectoryName(typeof(TORDARIX_Utility).Assembly.Location); } }
 
         /// <summary>"Deutsch" or "English", from [Misc] Language of Config/TORDARIX.ini.</summary>
-        public static string Language =>
-            getConfigKey("Misc", "Language", Path.Combine(ProgramFolder, "Config", "TORDARIX.ini"), "English");
+        public static string Language
+        {
+            get
+            {
+                return getConfigKey("Misc", "Language", Path.Combine(ProgramFolder, "Config", "TORDARIX.ini"), "English");
+            }
+        }
 
         /// <summary>True while no full licence validated: the program runs as its trial.</summary>
         public static bool bIsTrial { get; set; } = true;
 
-        public static string LicencePath => Path.Combine(ProgramFolder, "PeldaRix.lic");
+        public static string LicencePath { get { return Path.Combine(ProgramFolder, "PeldaRix.lic"); } }
 
         public static FX64VaultLoginList VaultLoginList { get; set; } = new FX64VaultLoginList();
 
@@ -101,8 +106,18 @@ namespace PeldaRix
             return false;
         }
 
-        /// <summary>The running Inventor, or null: no Inventor runs on this machine.</summary>
-        public static Inventor.Application GetRunningInventor() => null;
+        /// <summary>The running Inventor ("Inventor.Application" in the running object table), or null when none runs.</summary>
+        public static Inventor.Application GetRunningInventor()
+        {
+            try
+            {
+                return (Inventor.Application)System.Runtime.InteropServices.Marshal.GetActiveObject("Inventor.Application");
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
 
         /// <summary>Loads the saved Vault logins; an empty list stays when the file is missing or unreadable.</summary>
         public static void LoadVaultLoginList(string file)

@@ -62,12 +62,14 @@ namespace PeldaRixDll
         public string LastSelectedPath { get; set; }
 
         /// <summary>The same account: server, vault and kind of login, and for a user login the user.</summary>
-        public bool equals(FX64VaultAccess other) =>
-            other != null
-            && string.Equals(ServerAdress, other.ServerAdress, StringComparison.OrdinalIgnoreCase)
-            && string.Equals(Vault, other.Vault, StringComparison.OrdinalIgnoreCase)
-            && WindowsAuthentication == other.WindowsAuthentication
-            && (WindowsAuthentication || string.Equals(UserName, other.UserName, StringComparison.OrdinalIgnoreCase));
+        public bool equals(FX64VaultAccess other)
+        {
+            return other != null
+                && string.Equals(ServerAdress, other.ServerAdress, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(Vault, other.Vault, StringComparison.OrdinalIgnoreCase)
+                && WindowsAuthentication == other.WindowsAuthentication
+                && (WindowsAuthentication || string.Equals(UserName, other.UserName, StringComparison.OrdinalIgnoreCase));
+        }
     }
 
     /// <summary>The saved Vault logins (FX64VaultLogins.xml), one per server.</summary>

@@ -2,6 +2,8 @@ using System;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Windows;
+using System.Drawing.Drawing2D;
 
 namespace PeldaRix
 {

@@ -1,3 +1,5 @@
+using FX64Lic;
+using PeldaRix;
 using PeldaRixDll;
 using Microsoft.VisualBasic.ApplicationServices;
 using System;

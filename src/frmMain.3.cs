@@ -1,13 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using System.Drawing.Design;
 using Autodesk.Connectivity.WebServices;
+using Microsoft.VisualBasic;
+using Autodesk.Connectivity.WebServicesTools;
+using System.Xml.Linq;
 using System.Drawing;
 using File = System.IO.File;
 
+using System.Security.Cryptography;
 
 namespace PeldaRix
 {

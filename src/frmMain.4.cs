@@ -6,7 +6,13 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
+using TORDARIX_Explorer;
 using PeldaRixDll;
+using Autodesk.Connectivity.WebServices;
+using Autodesk.Connectivity.WebServicesTools;
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using File = System.IO.File;
+using System.Xml.Serialization;
 namespace PeldaRix
 {
     public partial class frmMain : Form

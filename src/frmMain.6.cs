@@ -1,13 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using System.Data;
 using System.Text;
 using System.IO;
 using System.Linq;
+using System.Data.OleDb;
 using System.Xml.Serialization;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Reflection;
 using Inventor;
 using System.Drawing;
 using System.Drawing.Imaging;
+using Autodesk.Connectivity.WebServices;
+using Autodesk.Connectivity.WebServicesTools;
+using System.IO.Pipes;
 using PeldaRixDll;
 using FX64_Utility = PeldaRix.TORDARIX_Utility;
 

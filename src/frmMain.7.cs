@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using System.Xml.Serialization;
+using System.Threading;
+using System.Reflection;
 using System.Linq;
 using PeldaRixDll;
 

@@ -1,12 +1,32 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing.Drawing2D;
 using System.IO;
+using System.IO.Pipes;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Security.Principal;
+using System.Reflection;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Security.Permissions;
+using System.Text;
 using System.Threading;
+using System.Timers;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using Inventor;
+using Autodesk.Connectivity.WebServicesTools;
+using Autodesk.Connectivity.WebServices;
+using Autodesk.DataManagement.Client.Framework.Vault;
+using Microsoft.Win32;
+using Microsoft.VisualBasic;
 
+using PeldaRixConfiguration;
 using PeldaRixDll;
+using TORDARIX_Explorer;
 
 using Path = System.IO.Path;
 using File = System.IO.File;

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Connectivity.WebServices;
+using PeldaRixConfiguration;
 using PeldaRixDll;
 using File = System.IO.File;
 using FX64_Utility = PeldaRix.TORDARIX_Utility;

@@ -1,7 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using PeldaRix.Properties;
+using PeldaRixConfiguration;
+using PeldaRixDll;
+using Environment = System.Environment;
 
 namespace PeldaRix
 {

@@ -4,6 +4,7 @@ using PeldaRixDll;
 using Inventor;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -14,6 +15,10 @@ using System.Windows.Forms;
 using BOM = Autodesk.Connectivity.WebServices.BOM;
 using File = Autodesk.Connectivity.WebServices.File;
 using Path = System.IO.Path;
+using Point = System.Drawing.Point;
+using Process = System.Diagnostics.Process;
+using Task = System.Threading.Tasks.Task;
+using Timer = System.Timers.Timer;
 using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix

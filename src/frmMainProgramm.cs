@@ -1,13 +1,26 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Threading;
+using System.Windows;
 using System.Windows.Forms;
 using Autodesk.Connectivity.WebServices;
+using Autodesk.Connectivity.WebServicesTools;
+using Autodesk.DataManagement.Client.Framework.Vault;
+using Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections;
+using Microsoft.Win32;
+using DesignProject = Inventor.DesignProject;
+using PeldaRix.Properties;
+using System.Security.Cryptography;
+using Inventor;
 using PeldaRixDll;
 
 

@@ -22,7 +22,7 @@ namespace FX64_ToolLib
         /// <summary>Item reordering needs drops, so it turns AllowDrop on.</summary>
         public bool AllowReorder
         {
-            get => allowReorder;
+            get { return allowReorder; }
             set
             {
                 allowReorder = value;
@@ -71,7 +71,7 @@ namespace FX64_ToolLib
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
             base.OnItemDrag(e);
-            if (AllowReorder && e.Item is ListViewItem item) DoDragDrop(item, DragDropEffects.Move);
+            if (AllowReorder && e.Item is ListViewItem) DoDragDrop(e.Item, DragDropEffects.Move);
         }
 
         private int DropIndex(DragEventArgs e)
@@ -101,7 +101,8 @@ namespace FX64_ToolLib
         protected override void OnDragDrop(DragEventArgs e)
         {
             base.OnDragDrop(e);
-            if (!AllowReorder || !(e.Data.GetData(typeof(ListViewItem)) is ListViewItem item) || item.ListView != this) return;
+            ListViewItem item = e.Data.GetData(typeof(ListViewItem)) as ListViewItem;
+            if (!AllowReorder || item == null || item.ListView != this) return;
             int index = DropIndex(e);
             if (index > item.Index) index--;
             insertIndex = -1;

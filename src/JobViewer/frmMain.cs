@@ -38,6 +38,11 @@ namespace PeldaRix_JobViewer
             this.Text = german ? "PeldaRix Jobberichte" : "PeldaRix job reports";
             cmdSendAgain.Text = german ? "Job erneut senden" : "Send job again";
             cmdClose.Text = german ? "Schließen" : "Close";
+            lvwJobs.Columns[1].Text = german ? "Datum" : "Date";
+            lvwJobs.Columns[2].Text = german ? "Ergebnis" : "Result";
+            lvwReport.Columns[0].Text = german ? "Zeichnung" : "Drawing";
+            lvwReport.Columns[1].Text = german ? "Ausgabe" : "Output";
+            lvwReport.Columns[3].Text = german ? "Fehler" : "Error";
 
             List<JobLog> logs = new JobLogs(jobLogsFolder).JobCollection;
             foreach (JobLog failed in new JobLogs(failedJobsFolder).JobCollection)
@@ -48,7 +53,7 @@ namespace PeldaRix_JobViewer
             foreach (JobLog log in logs.OrderByDescending(l => l.CreationTime).Take(limit))
             {
                 var item = new ListViewItem(new[] { Path.GetFileNameWithoutExtension(log.JobName), log.CreationTime.ToString("g"),
-                    log.FinishedJob == null ? "invalid" : log.FinishedJob.JobSuccess.ToString() }) { Tag = log };
+                    log.FinishedJob == null ? (german ? "ungültig" : "invalid") : log.FinishedJob.JobSuccess.ToString() }) { Tag = log };
                 if (failedLogs.Contains(log)) item.ForeColor = Color.Firebrick;
                 lvwJobs.Items.Add(item);
             }
@@ -58,12 +63,15 @@ namespace PeldaRix_JobViewer
             ShowReport();
         }
 
-        private JobLog SelectedLog => (JobLog)lvwJobs.Items.Cast<ListViewItem>().FirstOrDefault(i => i.Selected)?.Tag;
+        private JobLog SelectedLog
+        {
+            get { return lvwJobs.SelectedItems.Count == 0 ? null : (JobLog)lvwJobs.SelectedItems[0].Tag; }
+        }
 
         private void ShowReport()
         {
             JobLog log = SelectedLog;
-            Job job = log?.FinishedJob;
+            Job job = log == null ? null : log.FinishedJob;
             lvwReport.BeginUpdate();
             lvwReport.Items.Clear();
             if (job != null)
@@ -79,7 +87,7 @@ namespace PeldaRix_JobViewer
                 }
             }
             lvwReport.EndUpdate();
-            labResult.Text = log == null ? "" : job == null ? log.JobName + ": invalid job log"
+            labResult.Text = log == null ? "" : job == null ? log.JobName + (TORDARIX_Utility.Language == "Deutsch" ? ": ungültiges Jobprotokoll" : ": invalid job log")
                 : job.JobName + ": " + job.JobSuccess + " (" + job.JobStatus + "), " + job.GetJobProgress();
             cmdSendAgain.Enabled = job != null && (failedLogs.Contains(log) || job.JobStatus == Job.EnumJobStatus.Failed || job.JobStatus == Job.EnumJobStatus.failedByEx);
         }
@@ -104,7 +112,7 @@ namespace PeldaRix_JobViewer
 
         private void cmdSendAgain_Click(object sender, EventArgs e)
         {
-            if (SelectedLog?.FinishedJob != null) owner.AddExternalJob(SelectedLog.FinishedJob);
+            if (SelectedLog != null && SelectedLog.FinishedJob != null) owner.AddExternalJob(SelectedLog.FinishedJob);
         }
 
         protected override void Dispose(bool disposing)

@@ -53,9 +53,10 @@ namespace PrivilegeClass
                 throw new PrivilegeNotHeldException(privilegeName);
 
             TokenPrivileges newState = new TokenPrivileges { PrivilegeCount = 1, Attributes = SE_PRIVILEGE_ENABLED };
+            int returnLength;
             if (!OpenProcessToken(GetCurrentProcess(), TokenAccessLevels.AdjustPrivileges | TokenAccessLevels.Query, out token)
                 || !LookupPrivilegeValue(null, privilegeName, out newState.Luid)
-                || !AdjustTokenPrivileges(token, false, ref newState, Marshal.SizeOf(typeof(TokenPrivileges)), out previousState, out _)
+                || !AdjustTokenPrivileges(token, false, ref newState, Marshal.SizeOf(typeof(TokenPrivileges)), out previousState, out returnLength)
                 || Marshal.GetLastWin32Error() == ERROR_NOT_ALL_ASSIGNED)
             {
                 Revert();
@@ -67,8 +68,10 @@ namespace PrivilegeClass
         public void Revert()
         {
             if (token == IntPtr.Zero) return;
+            TokenPrivileges ignoredState;
+            int returnLength;
             if (previousState.PrivilegeCount > 0)
-                AdjustTokenPrivileges(token, false, ref previousState, Marshal.SizeOf(typeof(TokenPrivileges)), out _, out _);
+                AdjustTokenPrivileges(token, false, ref previousState, Marshal.SizeOf(typeof(TokenPrivileges)), out ignoredState, out returnLength);
             CloseHandle(token);
             token = IntPtr.Zero;
         }

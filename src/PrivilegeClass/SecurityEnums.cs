@@ -1,4 +1,5 @@
 using System;
+using VDF = Autodesk.DataManagement.Client.Framework;
 
 namespace PrivilegeClass
 {

@@ -24,10 +24,10 @@ namespace PeldaRix.Properties
 
         internal static CultureInfo Culture { get; set; }
 
-        internal static Bitmap back_success1 => (Bitmap)ResourceManager.GetObject("back_success1", Culture);
+        internal static Bitmap back_success1 { get { return (Bitmap)ResourceManager.GetObject("back_success1", Culture); } }
 
-        internal static Bitmap back_warning1 => (Bitmap)ResourceManager.GetObject("back_warning1", Culture);
+        internal static Bitmap back_warning1 { get { return (Bitmap)ResourceManager.GetObject("back_warning1", Culture); } }
 
-        internal static Bitmap back_error1 => (Bitmap)ResourceManager.GetObject("back_error1", Culture);
+        internal static Bitmap back_error1 { get { return (Bitmap)ResourceManager.GetObject("back_error1", Culture); } }
     }
 }

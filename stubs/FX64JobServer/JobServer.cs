@@ -66,7 +66,7 @@ namespace FX64JobServer
             }
         }
 
-        private static string StatusFile => Path.Combine(exchange, "Status", "MessageFile.txt");
+        private static string StatusFile { get { return Path.Combine(exchange, "Status", "MessageFile.txt"); } }
 
         private static void Log(string message)
         {
@@ -74,6 +74,12 @@ namespace FX64JobServer
         }
 
         /// <summary>"host;state%job#…|jobs folder", written anew so that the client's watcher sees a new file.</summary>
+        /// <summary>A job's entry in the status line: name#state#owner#domain#done/total.</summary>
+        private static string Entry(Job job, string state, int done, int total)
+        {
+            return job.JobName + "#" + state + "#" + job.ClientUser + "#" + Environment.UserDomainName + "#" + done + "/" + total;
+        }
+
         private static void WriteStatus(string job, string state = "Online")
         {
             string message = host + ";" + state + (job == null ? "" : "%" + job) + "|" + jobsFolder;
@@ -106,13 +112,12 @@ namespace FX64JobServer
             Log("Job " + job.JobName + " with " + job.DrawingFiles.Count + " drawings");
 
             List<InventorFile> drawings = job.DrawingFiles.OfType<InventorFile>().ToList();
-            string Entry(string state, int done) => job.JobName + "#" + state + "#" + job.ClientUser + "#" + Environment.UserDomainName + "#" + done + "/" + drawings.Count;
-            WriteStatus(Entry("Proceeding", 0));
+            WriteStatus(Entry(job, "Proceeding", 0, drawings.Count));
             Thread.Sleep(StepMilliseconds);
             for (int i = 0; i < drawings.Count; i++)
             {
                 Convert(job, drawings[i]);
-                WriteStatus(Entry("Proceeding", i + 1));
+                WriteStatus(Entry(job, "Proceeding", i + 1, drawings.Count));
                 Thread.Sleep(StepMilliseconds);
             }
             if (job.DeleteTemporaryVaultDownloads && Directory.Exists(DownloadFolder(job)))
@@ -125,12 +130,15 @@ namespace FX64JobServer
                 : any ? AnalysisResultEnum.conversionIncomplete : AnalysisResultEnum.conversionFailed;
             FX64Serialization.writeXML(job, Path.Combine(exchange, any ? "JobLogs" : "FailedJobs", job.JobName + ".xml"));
             Log("Job " + job.JobName + ": " + job.JobSuccess);
-            WriteStatus(Entry(any ? "Finished" : "Failed", drawings.Count));
+            WriteStatus(Entry(job, any ? "Finished" : "Failed", drawings.Count, drawings.Count));
             Thread.Sleep(StepMilliseconds);
             WriteStatus(null);
         }
 
-        private static string DownloadFolder(Job job) => Path.Combine(jobsFolder, job.JobName, "VaultDownloads");
+        private static string DownloadFolder(Job job)
+        {
+            return Path.Combine(jobsFolder, job.JobName, "VaultDownloads");
+        }
 
         /// <summary>The job's output folders and extensions: each activated format, CAD formats by name, print files.</summary>
         private static IEnumerable<Tuple<string, string>> Outputs(Job job)
@@ -146,7 +154,7 @@ namespace FX64JobServer
             if (job.CADSettings != null && job.CADSettings.Activated)
                 foreach (FX64_CadFormat cad in job.CADSettings.ExportFormats)
                     yield return Tuple.Create(cad.DisplayName, cad.Extension);
-            if (job.Printer.Activated && (job.PrintToFile || job.Printer.Configurations.CurrentConfiguration?.PrintToFile == true))
+            if (job.Printer.Activated && (job.PrintToFile || (job.Printer.Configurations.CurrentConfiguration != null && job.Printer.Configurations.CurrentConfiguration.PrintToFile)))
                 yield return Tuple.Create("PrintToFile", ".prn");
         }
 
@@ -155,7 +163,7 @@ namespace FX64JobServer
         {
             try
             {
-                if (drawing is VaultFile vaultFile) Download(job, vaultFile);
+                if (drawing is VaultFile) Download(job, (VaultFile)drawing);
                 string path = drawing.FileState.File;
                 var document = (ApprenticeServerDrawingDocument)apprentice.Open(path);
                 foreach (Tuple<string, string> output in Outputs(job))

@@ -23,7 +23,7 @@ namespace Inventor
     public class SoftwareVersion
     {
         /// <summary>26: Inventor 2022.</summary>
-        public int Major => 26;
+        public int Major { get { return 26; } }
     }
 
     public class ApprenticeServerComponent
@@ -36,7 +36,10 @@ namespace Inventor
         public DesignProjectManager DesignProjectManager { get; } = new DesignProjectManager();
 
         /// <summary>Reads a document; throws for a missing or unreadable file, never returns null.</summary>
-        public ApprenticeServerDocument Open(string fullFileName) => Read(fullFileName, false);
+        public ApprenticeServerDocument Open(string fullFileName)
+        {
+            return Read(fullFileName, false);
+        }
 
         internal static ApprenticeServerDocument Read(string fullFileName, bool missingIsEmpty)
         {
@@ -97,11 +100,11 @@ namespace Inventor
         /// <summary>The active design project; setting it activates that .ipj.</summary>
         public string FileLocationsFile
         {
-            get => ApprenticeServerComponent.ActiveProject;
-            set => ApprenticeServerComponent.ActiveProject = value;
+            get { return ApprenticeServerComponent.ActiveProject; }
+            set { ApprenticeServerComponent.ActiveProject = value; }
         }
 
-        public string FileLocationsFilesDir => ApprenticeServerComponent.ProjectsFolder;
+        public string FileLocationsFilesDir { get { return ApprenticeServerComponent.ProjectsFolder; } }
 
         /// <summary>Where the file lies among the active project's locations.</summary>
         public void FindInLocations(string fileName, out string locationName, out LocationTypeEnum locationType)
@@ -113,14 +116,14 @@ namespace Inventor
             foreach (ProjectPath path in project.WorkgroupPaths) locations.Add(Tuple.Create(path.Name, path.Path, LocationTypeEnum.kWorkgroupLocation));
             foreach (ProjectPath path in project.LibraryPaths) locations.Add(Tuple.Create(path.Name, path.Path, LocationTypeEnum.kLibraryLocation));
             var match = locations.FirstOrDefault(l => file.StartsWith(l.Item2.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
-            locationName = match?.Item1 ?? "";
-            locationType = match?.Item3 ?? LocationTypeEnum.kUnknownLocation;
+            locationName = match == null ? "" : match.Item1;
+            locationType = match == null ? LocationTypeEnum.kUnknownLocation : match.Item3;
         }
     }
 
     public class DesignProjectManager
     {
-        public DesignProjects DesignProjects => new DesignProjects();
+        public DesignProjects DesignProjects { get { return new DesignProjects(); } }
 
         /// <summary>Throws when no project is active (the folder holds none).</summary>
         public DesignProject ActiveDesignProject
@@ -142,24 +145,36 @@ namespace Inventor
             return Directory.Exists(folder) ? Directory.GetFiles(folder, "*.ipj").OrderBy(f => f, StringComparer.OrdinalIgnoreCase) : Enumerable.Empty<string>();
         }
 
-        public IEnumerator GetEnumerator() => Files().Select(f => new DesignProject(f)).GetEnumerator();
+        public IEnumerator GetEnumerator()
+        {
+            return Files().Select(f => new DesignProject(f)).GetEnumerator();
+        }
     }
 
     public class DesignProject
     {
+        private static string Resolve(string path, string folder)
+        {
+            return string.IsNullOrWhiteSpace(path) ? "" : ApprenticeServerComponent.FullPath(path.Trim(), folder);
+        }
+
+        private static ProjectPaths Paths(XElement root, string name, string folder)
+        {
+            XElement paths = root.Element(name);
+            if (paths == null) return new ProjectPaths(Enumerable.Empty<ProjectPath>());
+            return new ProjectPaths(paths.Elements("Path").Select((p, i) => new ProjectPath((string)p.Attribute("Name") ?? name + (i + 1), Resolve(p.Value, folder))));
+        }
+
         internal DesignProject(string fullFileName)
         {
             FullFileName = fullFileName;
             XElement root = XDocument.Load(fullFileName).Root;
             string folder = Path.GetDirectoryName(fullFileName);
-            string Resolve(string path) => string.IsNullOrWhiteSpace(path) ? "" : ApprenticeServerComponent.FullPath(path.Trim(), folder);
-            ProjectPaths Paths(string name) => new ProjectPaths(root.Element(name)?.Elements("Path")
-                .Select((p, i) => new ProjectPath((string)p.Attribute("Name") ?? name + (i + 1), Resolve(p.Value))) ?? Enumerable.Empty<ProjectPath>());
-            WorkspacePath = Resolve((string)root.Element("WorkspacePath"));
-            ContentCenterPath = Resolve((string)root.Element("ContentCenterPath"));
-            WorkgroupPaths = Paths("WorkgroupPaths");
-            LibraryPaths = Paths("LibraryPaths");
-            FrequentlyUsedPaths = Paths("FrequentlyUsedPaths");
+            WorkspacePath = Resolve((string)root.Element("WorkspacePath"), folder);
+            ContentCenterPath = Resolve((string)root.Element("ContentCenterPath"), folder);
+            WorkgroupPaths = Paths(root, "WorkgroupPaths", folder);
+            LibraryPaths = Paths(root, "LibraryPaths", folder);
+            FrequentlyUsedPaths = Paths(root, "FrequentlyUsedPaths", folder);
         }
 
         public string FullFileName { get; }
@@ -174,8 +189,11 @@ namespace Inventor
     {
         private readonly List<ProjectPath> paths;
         internal ProjectPaths(IEnumerable<ProjectPath> paths) { this.paths = paths.ToList(); }
-        public int Count => paths.Count;
-        public IEnumerator GetEnumerator() => paths.GetEnumerator();
+        public int Count { get { return paths.Count; } }
+        public IEnumerator GetEnumerator()
+        {
+            return paths.GetEnumerator();
+        }
     }
 
     public class ProjectPath
@@ -194,6 +212,6 @@ namespace Inventor
 
     public class Documents
     {
-        public int Count => 0;
+        public int Count { get { return 0; } }
     }
 }

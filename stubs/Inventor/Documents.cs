@@ -76,7 +76,7 @@ namespace Inventor
         }
 
         public string FullFileName { get; }
-        public string DisplayName => Path.GetFileName(FullFileName);
+        public string DisplayName { get { return Path.GetFileName(FullFileName); } }
 
         public DocumentTypeEnum DocumentType
         {
@@ -95,12 +95,12 @@ namespace Inventor
         }
 
         public ApprenticeServerDocuments ReferencedFiles { get; }
-        public ApprenticeServerDocuments ReferencedDocuments => ReferencedFiles;
+        public ApprenticeServerDocuments ReferencedDocuments { get { return ReferencedFiles; } }
         public ComponentDefinition ComponentDefinition { get; }
         public PropertySets PropertySets { get; } = new PropertySets();
 
         /// <summary>No renderer: there is never a preview picture.</summary>
-        public object Thumbnail => null;
+        public object Thumbnail { get { return null; } }
     }
 
     public class ApprenticeServerDrawingDocument : ApprenticeServerDocument
@@ -124,7 +124,7 @@ namespace Inventor
             this.paths = paths.ToList();
         }
 
-        public int Count => paths.Count;
+        public int Count { get { return paths.Count; } }
 
         public ApprenticeServerDocument this[int index]
         {
@@ -155,8 +155,8 @@ namespace Inventor
     {
         private readonly List<Sheet> sheets;
         internal Sheets(List<Sheet> sheets) { this.sheets = sheets; }
-        public int Count => sheets.Count;
-        public Sheet this[int index] => sheets[index - 1];
+        public int Count { get { return sheets.Count; } }
+        public Sheet this[int index] { get { return sheets[index - 1]; } }
     }
 
     public class PropertySet
@@ -168,8 +168,8 @@ namespace Inventor
     public class PropertySets
     {
         private readonly List<PropertySet> sets = new List<PropertySet>();
-        public int Count => sets.Count;
-        public PropertySet this[int index] => sets[index - 1];
+        public int Count { get { return sets.Count; } }
+        public PropertySet this[int index] { get { return sets[index - 1]; } }
     }
 
     public class ComponentDefinition
@@ -200,7 +200,14 @@ namespace Inventor
     {
         private readonly BOMView view;
         internal BOMViews(BOMView view) { this.view = view; }
-        public BOMView this[int index] => index == 1 ? view : throw new ArgumentOutOfRangeException(nameof(index));
+        public BOMView this[int index]
+        {
+            get
+            {
+                if (index != 1) throw new ArgumentOutOfRangeException("index");
+                return view;
+            }
+        }
     }
 
     public class BOMView
@@ -239,7 +246,10 @@ namespace Inventor
             return new BOMRowsEnumerator(rows);
         }
 
-        public IEnumerator GetEnumerator() => rows.GetEnumerator();
+        public IEnumerator GetEnumerator()
+        {
+            return rows.GetEnumerator();
+        }
     }
 
     public class BOMRow

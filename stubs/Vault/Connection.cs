@@ -63,6 +63,9 @@ namespace Autodesk.DataManagement.Client.Framework.Library
     public static class ExceptionParser
     {
         /// <summary>The message a user reads for a failed Vault call.</summary>
-        public static string GetMessage(Exception ex) => ex.InnerException != null ? ex.Message + " (" + ex.InnerException.Message + ")" : ex.Message;
+        public static string GetMessage(Exception ex)
+        {
+            return ex.InnerException != null ? ex.Message + " (" + ex.InnerException.Message + ")" : ex.Message;
+        }
     }
 }

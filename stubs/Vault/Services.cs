@@ -35,15 +35,20 @@ namespace Autodesk.Connectivity.WebServices
             return (long)(hash % (ulong)(MasterOffset - 1)) + 1;
         }
 
-        private string Relative(string path) =>
-            path.Length <= Root.Length ? "$" : "$/" + path.Substring(Root.Length + 1).Replace('\\', '/');
-
-        internal Folder FolderOf(string path) => new Folder
+        private string Relative(string path)
         {
-            Id = IdOf(Relative(path)),
-            Name = path.Length <= Root.Length ? "$" : Path.GetFileName(path),
-            IsLib = System.IO.File.Exists(Path.Combine(path, ".library"))
-        };
+            return path.Length <= Root.Length ? "$" : "$/" + path.Substring(Root.Length + 1).Replace('\\', '/');
+        }
+
+        internal Folder FolderOf(string path)
+        {
+            return new Folder
+            {
+                Id = IdOf(Relative(path)),
+                Name = path.Length <= Root.Length ? "$" : Path.GetFileName(path),
+                IsLib = System.IO.File.Exists(Path.Combine(path, ".library"))
+            };
+        }
 
         private static bool IsVaultFile(string path)
         {
@@ -76,30 +81,57 @@ namespace Autodesk.Connectivity.WebServices
             };
         }
 
-        internal static long UserIdOf(string name) => IdOf("user:" + name);
+        internal static long UserIdOf(string name)
+        {
+            return IdOf("user:" + name);
+        }
 
-        private static string CheckoutUser(string path) => System.IO.File.ReadAllText(path + CheckoutSuffix).Trim();
+        private static string CheckoutUser(string path)
+        {
+            return System.IO.File.ReadAllText(path + CheckoutSuffix).Trim();
+        }
 
-        internal IEnumerable<string> AllFolders() =>
-            new[] { Root }.Concat(Directory.GetDirectories(Root, "*", SearchOption.AllDirectories));
+        internal IEnumerable<string> AllFolders()
+        {
+            return new[] { Root }.Concat(Directory.GetDirectories(Root, "*", SearchOption.AllDirectories));
+        }
 
-        internal IEnumerable<string> FilesIn(string folder) =>
-            Directory.GetFiles(folder).Where(IsVaultFile).OrderBy(f => f, StringComparer.OrdinalIgnoreCase);
+        internal IEnumerable<string> FilesIn(string folder)
+        {
+            return Directory.GetFiles(folder).Where(IsVaultFile).OrderBy(f => f, StringComparer.OrdinalIgnoreCase);
+        }
 
-        internal IEnumerable<string> AllFiles() => AllFolders().SelectMany(FilesIn);
+        internal IEnumerable<string> AllFiles()
+        {
+            return AllFolders().SelectMany(FilesIn);
+        }
 
-        internal string FolderPath(long id) =>
-            AllFolders().FirstOrDefault(f => IdOf(Relative(f)) == id) ?? throw new ArgumentException("No folder with id " + id);
+        internal string FolderPath(long id)
+        {
+            string folder = AllFolders().FirstOrDefault(f => IdOf(Relative(f)) == id);
+            if (folder == null) throw new ArgumentException("No folder with id " + id);
+            return folder;
+        }
 
-        internal string FilePath(long id) =>
-            AllFiles().FirstOrDefault(f => IdOf(Relative(f)) == id) ?? throw new ArgumentException("No file with id " + id);
+        internal string FilePath(long id)
+        {
+            string file = AllFiles().FirstOrDefault(f => IdOf(Relative(f)) == id);
+            if (file == null) throw new ArgumentException("No file with id " + id);
+            return file;
+        }
 
-        internal string CheckoutUserName(long userId) =>
-            AllFiles().Where(f => System.IO.File.Exists(f + CheckoutSuffix)).Select(CheckoutUser)
-                .FirstOrDefault(user => UserIdOf(user) == userId) ?? throw new ArgumentException("No user with id " + userId);
+        internal string CheckoutUserName(long userId)
+        {
+            string name = AllFiles().Where(f => System.IO.File.Exists(f + CheckoutSuffix)).Select(CheckoutUser)
+                .FirstOrDefault(user => UserIdOf(user) == userId);
+            if (name == null) throw new ArgumentException("No user with id " + userId);
+            return name;
+        }
 
-        internal byte[] Thumbnail(string path) =>
-            System.IO.File.Exists(path + ThumbnailSuffix) ? System.IO.File.ReadAllBytes(path + ThumbnailSuffix) : null;
+        internal byte[] Thumbnail(string path)
+        {
+            return System.IO.File.Exists(path + ThumbnailSuffix) ? System.IO.File.ReadAllBytes(path + ThumbnailSuffix) : null;
+        }
 
         /// <summary>The "Ref:" lines of a file that name a file of this vault, with their "reference" mark.</summary>
         internal List<Tuple<string, bool>> References(string path)
@@ -126,7 +158,10 @@ namespace Autodesk.Connectivity.WebServices
         private readonly VaultStore store;
         internal DocumentService(VaultStore store) { this.store = store; }
 
-        public Folder GetFolderRoot() => store.FolderOf(store.Root);
+        public Folder GetFolderRoot()
+        {
+            return store.FolderOf(store.Root);
+        }
 
         /// <summary>The direct subfolders (recurse: all below); null when there are none.</summary>
         public Folder[] GetFoldersByParentId(long parentId, bool recurse)
@@ -142,12 +177,21 @@ namespace Autodesk.Connectivity.WebServices
             return files.Length == 0 ? null : files;
         }
 
-        public File GetFileById(long fileId) => store.FileOf(store.FilePath(fileId));
+        public File GetFileById(long fileId)
+        {
+            return store.FileOf(store.FilePath(fileId));
+        }
 
         /// <summary>The content of a file (what the job server fetches for a Vault job).</summary>
-        public byte[] DownloadFile(long fileId) => System.IO.File.ReadAllBytes(store.FilePath(fileId));
+        public byte[] DownloadFile(long fileId)
+        {
+            return System.IO.File.ReadAllBytes(store.FilePath(fileId));
+        }
 
-        public File GetLatestFileByMasterId(long masterId) => GetFileById(masterId - (1L << 48));
+        public File GetLatestFileByMasterId(long masterId)
+        {
+            return GetFileById(masterId - (1L << 48));
+        }
 
         /// <summary>An assembly's BOM from its Ref lines ("reference" overrides the component); null for other files.</summary>
         public BOM GetBOMByFileId(long fileId)
@@ -187,12 +231,16 @@ namespace Autodesk.Connectivity.WebServices
         }
 
         public FileAssocArray[] GetFileAssociationsByIds(long[] fileIds, FileAssociationTypeEnum parentAssociationType, bool parentRecurse,
-            FileAssociationTypeEnum childAssociationType, bool childRecurse, bool includeRelatedDocuments, bool includeHidden) =>
-            fileIds.Select(id => Associations(store.FilePath(id), parentAssociationType, childAssociationType, includeRelatedDocuments)).ToArray();
+            FileAssociationTypeEnum childAssociationType, bool childRecurse, bool includeRelatedDocuments, bool includeHidden)
+        {
+            return fileIds.Select(id => Associations(store.FilePath(id), parentAssociationType, childAssociationType, includeRelatedDocuments)).ToArray();
+        }
 
         public FileAssocArray[] GetLatestFileAssociationsByMasterIds(long[] masterIds, FileAssociationTypeEnum parentAssociationType, bool parentRecurse,
-            FileAssociationTypeEnum childAssociationType, bool childRecurse, bool includeRelatedDocuments, bool includeLibraryContents, bool includeHidden) =>
-            masterIds.Select(id => Associations(store.FilePath(id - (1L << 48)), parentAssociationType, childAssociationType, includeRelatedDocuments)).ToArray();
+            FileAssociationTypeEnum childAssociationType, bool childRecurse, bool includeRelatedDocuments, bool includeLibraryContents, bool includeHidden)
+        {
+            return masterIds.Select(id => Associations(store.FilePath(id - (1L << 48)), parentAssociationType, childAssociationType, includeRelatedDocuments)).ToArray();
+        }
     }
 
     public class PropertyService
@@ -201,24 +249,29 @@ namespace Autodesk.Connectivity.WebServices
         private readonly VaultStore store;
         internal PropertyService(VaultStore store) { this.store = store; }
 
-        public PropDef[] GetPropertyDefinitionsByEntityClassId(string entityClassId) => new[]
+        public PropDef[] GetPropertyDefinitionsByEntityClassId(string entityClassId)
         {
-            new PropDef { Id = ThumbnailId, SysName = "Thumbnail" },
-            new PropDef { Id = NameId, SysName = "Name" }
-        };
+            return new[]
+            {
+                new PropDef { Id = ThumbnailId, SysName = "Thumbnail" },
+                new PropDef { Id = NameId, SysName = "Name" }
+            };
+        }
 
         /// <summary>One value per file and definition: the thumbnail's PNG bytes (or null), the name.</summary>
-        public PropInst[] GetProperties(string entityClassId, long[] entityIds, long[] propertyDefIds) =>
-            entityIds.SelectMany(id =>
-            {
-                string path = store.FilePath(id);
-                return propertyDefIds.Select(def => new PropInst
+        public PropInst[] GetProperties(string entityClassId, long[] entityIds, long[] propertyDefIds)
+        {
+            return entityIds.SelectMany(id =>
                 {
-                    EntityId = id,
-                    PropDefId = def,
-                    Val = def == ThumbnailId ? store.Thumbnail(path) : (object)Path.GetFileName(path)
-                });
-            }).ToArray();
+                    string path = store.FilePath(id);
+                    return propertyDefIds.Select(def => new PropInst
+                    {
+                        EntityId = id,
+                        PropDefId = def,
+                        Val = def == ThumbnailId ? store.Thumbnail(path) : (object)Path.GetFileName(path)
+                    });
+                }).ToArray();
+        }
     }
 
     public class AdminService
@@ -227,7 +280,10 @@ namespace Autodesk.Connectivity.WebServices
         internal AdminService(VaultStore store) { this.store = store; }
 
         /// <summary>A user that has files checked out (named in a checkout marker).</summary>
-        public User GetUserByUserId(long userId) => new User { Id = userId, Name = store.CheckoutUserName(userId) };
+        public User GetUserByUserId(long userId)
+        {
+            return new User { Id = userId, Name = store.CheckoutUserName(userId) };
+        }
     }
 }
 

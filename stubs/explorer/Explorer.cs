@@ -38,7 +38,11 @@ namespace Explorer
             {
                 entries = Directory.GetFileSystemEntries(folder);
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            catch (IOException)
+            {
+                return null;
+            }
+            catch (UnauthorizedAccessException)
             {
                 return null;
             }
