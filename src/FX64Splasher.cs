@@ -59,7 +59,7 @@ namespace PeldaRix
             using (Control mainThreadWindow = new Control()) { mainThreadWindow.CreateControl(); }
 
             // setup thread properties
-            tSplashThread = new Thread(delegate () { CreateInstance(SplashFormType); System.Windows.Forms.Application.Run(oSplashDialog); });
+            tSplashThread = new Thread(delegate () { CreateInstance(SplashFormType); RunSplash(); });
             // Background thread so a splash that is never closed does not keep the process alive
             // after Main returns.
             tSplashThread.IsBackground = true;
@@ -73,6 +73,26 @@ namespace PeldaRix
         #endregion
 
         /// <summary>
+        /// Runs the splash's message loop until the splash is closed. On X11 this thread also handles
+        /// the paint events of the main window, which is shown while the settings load; when the
+        /// main thread paints that window at the same moment, Mono's window code throws here. The
+        /// loop then goes on instead of ending the program.
+        /// </summary>
+        private static void RunSplash()
+        {
+            System.Windows.Forms.Form splash = oSplashDialog;
+            while (!splash.IsDisposed)
+            {
+                try
+                {
+                    System.Windows.Forms.Application.Run(splash);
+                }
+                catch (InvalidOperationException) { }
+                catch (NullReferenceException) { }
+            }
+        }
+
+        /// <summary>
         /// Create the instance of oSplashDialog and oSplashInterface
         /// </summary>
         /// <param name="FormType">Splash form type</param>
@@ -81,6 +101,10 @@ namespace PeldaRix
             // Calls the public parameterless constructor on the splash thread, so the form's
             // handle belongs to that thread and every later access must go through Invoke.
             object tmpSplashInstance = FormType.InvokeMember(null, BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.CreateInstance, null, null, null);
+            // The handle is made here, before the form is published below: until then a Status call from
+            // the main thread found InvokeRequired false and changed the form on its own thread while
+            // this thread was still making its windows.
+            if (tmpSplashInstance is Control) { IntPtr splashHandle = ((Control)tmpSplashInstance).Handle; }
 
             oSplashDialog = tmpSplashInstance as System.Windows.Forms.Form;
 

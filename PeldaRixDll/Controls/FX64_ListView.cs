@@ -51,10 +51,35 @@ namespace FX64_ToolLib
             public int Compare(object x, object y)
             {
                 string a = Text(x, column), b = Text(y, column);
-                int result = double.TryParse(a, out double na) && double.TryParse(b, out double nb)
+                double na, nb;
+                int result = double.TryParse(a, out na) && double.TryParse(b, out nb)
                     ? na.CompareTo(nb) : string.Compare(a, b, StringComparison.CurrentCultureIgnoreCase);
                 return descending ? -result : result;
             }
+        }
+
+        /// <summary>
+        /// An ItemCheck handler that sets NewValue back (the trial's limit of checked drawings) refuses
+        /// the change. Mono's ListViewItem.Checked ignores NewValue, so a refused change is undone here
+        /// before anyone hears of it.
+        /// </summary>
+        private bool itemCheckRefused;
+
+        protected override void OnItemCheck(ItemCheckEventArgs ice)
+        {
+            base.OnItemCheck(ice);
+            itemCheckRefused = ice.NewValue == ice.CurrentValue;
+        }
+
+        protected override void OnItemChecked(ItemCheckedEventArgs e)
+        {
+            if (itemCheckRefused)
+            {
+                itemCheckRefused = false;
+                e.Item.Checked = !e.Item.Checked;
+                return;
+            }
+            base.OnItemChecked(e);
         }
 
         protected override void OnColumnClick(ColumnClickEventArgs e)

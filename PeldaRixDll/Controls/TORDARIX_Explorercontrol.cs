@@ -30,6 +30,7 @@ namespace TORDARIX_Explorer
         private List<string> ignoreList;
         private bool recursiveFileSearch, showFoldersInListview;
         private DisplayLanguageEnum displayLanguage;
+        private string listedFolder;
 
         public TORDARIX_Explorercontrol()
         {
@@ -76,7 +77,9 @@ namespace TORDARIX_Explorer
 
         private void trvFolders_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            FillFiles();
+            // Mono selects the node again when the tree gets its window; the listed files and
+            // their selection stay then.
+            if (SelectedPath != listedFolder) FillFiles();
         }
 
         private void lvwFiles_ItemActivate(object sender, EventArgs e)
@@ -246,6 +249,7 @@ namespace TORDARIX_Explorer
         private void FillFiles()
         {
             string folder = SelectedPath;
+            listedFolder = folder;
             lvwFiles.BeginUpdate();
             lvwFiles.Items.Clear();
             if (folder != "" && !Ignored(folder))

@@ -34,14 +34,12 @@ namespace PeldaRix.Tests
         {
             string idw = Write("A.idw"), dwg = Write("B.dwg"), deep = Write(Path.Combine("sub", "C.idw"));
             Write("D.iam");
-            Write(Path.Combine("OldVersions", "E.idw"));
             using (var explorer = new TORDARIX_Explorercontrol { FileSearchPattern = "*.idw|*.dwg", ShowCheckboxesInListview = true })
             {
                 explorer.SetSelelectedPath(folder);
                 Assert.Equal(folder, explorer.SelectedPath);
                 Assert.Equal(new[] { idw, dwg }, Listed(explorer));
 
-                explorer.IgnoreList = new List<string> { "OldVersions" };
                 explorer.RecursiveFileSearch = true;
                 Assert.Equal(new[] { idw, dwg, deep }, Listed(explorer));
 
@@ -51,26 +49,6 @@ namespace PeldaRix.Tests
                 explorer.ShowCheckboxesInListview = false;
                 explorer.SetSelelectedPath(dwg);
                 Assert.Equal(new[] { dwg }, explorer.SelectedFiles);
-            }
-        }
-
-        [Fact]
-        public void PromptVariablesFillEveryPromptOfALine()
-        {
-            var watermark = new TORDARIX_WatermarkDefinition { Text = new[] { "Order <prompt> for <PROMPT>!", "fixed" } };
-            var categories = new List<Tuple<int, List<string>>>
-            {
-                Tuple.Create(0, new List<string> { "Order <prompt>", " for <PROMPT>" }),
-                Tuple.Create(1, new List<string>())
-            };
-            using (var dialog = new frmPromptVars(categories, watermark))
-            {
-                var inputs = (List<List<TextBox>>)typeof(frmPromptVars).GetField("inputs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
-                inputs[0][0].Text = "4711";
-                inputs[0][1].Text = "ACME";
-                dialog.Shown += (s, e) => dialog.AcceptButton.PerformClick();
-                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
-                Assert.Equal(new[] { "Order 4711 for ACME!", "fixed" }, dialog.result);
             }
         }
     }

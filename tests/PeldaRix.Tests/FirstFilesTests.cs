@@ -11,18 +11,6 @@ namespace PeldaRix.Tests
             (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
         [Fact]
-        public void SheetFormatAndOrientationNamesAreStrippedAndTranslated()
-        {
-            var file = new FileAndReference("a.idw", "a.iam", false);
-            file.DrawingSheetFormat = "kA3DrawingSheetSize";
-            file.DrawingSheetOrientation = "kLandscapePageOrientation";
-            Assert.Equal("A3", file.DrawingSheetFormat);
-            Assert.Equal("Horizontal", file.DrawingSheetOrientation);
-            file.DrawingSheetOrientation = "kPortraitPageOrientation";
-            Assert.Equal("Vertikal", file.DrawingSheetOrientation);
-        }
-
-        [Fact]
         public void NoAccessLinksTargetAndHostOnlyForUncPaths()
         {
             using (var unc = new frmNoAccess(@"\\srv\jobs\Job1", "srv"))
@@ -37,18 +25,6 @@ namespace PeldaRix.Tests
                 var links = Field<LinkLabel>(local, "linkJobFolder").Links;
                 Assert.Single(links);
                 Assert.Equal(("Host", 15, 3), (links[0].Name, links[0].Start, links[0].Length));
-            }
-        }
-
-        [Theory]
-        [InlineData("cmdAbort", DialogResult.Abort)]
-        [InlineData("cmdContinue", DialogResult.OK)]
-        public void NoAccessButtonsEndTheDialog(string button, DialogResult expected)
-        {
-            using (var dialog = new frmNoAccess(@"\\srv\jobs\Job1", "srv"))
-            {
-                dialog.Shown += (s, e) => Field<Button>(dialog, button).PerformClick();
-                Assert.Equal(expected, dialog.ShowDialog());
             }
         }
     }

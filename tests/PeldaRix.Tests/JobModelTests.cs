@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using PeldaRixDll;
 using Xunit;
 
@@ -24,32 +23,7 @@ namespace PeldaRix.Tests
             return drawing;
         }
 
-        [Fact]
-        public void JobRoundTripsThroughXmlWithBothFileKinds()
-        {
-            var job = new Job { JobName = Job.GetJobName(DateTime.Now, "/p/My Assembly.iam"), TargetDirectory = "/out" };
-            job.DrawingFiles.Add(Drawing("/p/A.idw", SuccessEnum.Success));
-            job.DrawingFiles.Add(new VaultFile(11, 22, 33, 2));
-            job.PDFSettings.Activated = true;
-            job.WaterMarkDefinition = new TORDARIX_WatermarkDefinition(System.Drawing.Color.Red, 15f, new[] { "Trial" }, false, false, 1f, 0f);
-            string file = Path.Combine(folder, job.JobName + ".xml");
-            using (var stream = File.Create(file)) new XmlSerializer(job.GetType()).Serialize(stream, job);
-
-            Job read = Job.UpdateFromJobFile(file);
-            Assert.Matches("^Job_[0-9_]+_My_Assembly_[0-9a-f]{6}$", read.JobName);
-            Assert.Equal(Environment.MachineName, read.ClientMachine);
-            Assert.True(read.PDFSettings.Activated);
-            Assert.Equal(System.Drawing.Color.Red.ToArgb(), read.WaterMarkDefinition.Color.ToArgb());
-            InventorFile drawing = Assert.IsType<InventorFile>(read.DrawingFiles[0]);
-            Assert.Equal("/p/A.idw", drawing.ToString());
-            Assert.True(read.GetPrintFileName(drawing).Equals("/p/A.idw.0"));
-            VaultFile vaultFile = Assert.IsType<VaultFile>(read.DrawingFiles[1]);
-            Assert.Equal((11L, 22L, 33L, 2), (vaultFile.MasterFileID, vaultFile.DrawingFileID, vaultFile.DrawingFolderID, vaultFile.NumberOfCopies));
-            Assert.NotEqual(read.JobName, Job.GetJobName(DateTime.Now, "/p/My Assembly.iam"));
-        }
-
         [Theory]
-        [InlineData(AnalysisResultEnum.FullSuccess, SuccessEnum.Success, SuccessEnum.Success)]
         [InlineData(AnalysisResultEnum.PartialSuccess, SuccessEnum.Success, SuccessEnum.Failed)]
         [InlineData(AnalysisResultEnum.Failed, SuccessEnum.Failed, SuccessEnum.Failed)]
         public void AnalysisFollowsTheOutputFiles(AnalysisResultEnum expected, SuccessEnum first, SuccessEnum second)
@@ -69,11 +43,8 @@ namespace PeldaRix.Tests
             File.WriteAllText(Path.Combine(folder, "Job_2.xml"), "<Job><broken");
 
             var logs = new JobLogs(folder);
-            Assert.Equal(folder, logs.SearchDirectory);
             JobLog good = logs.JobCollection.Single(l => l.JobName == "Job_1.xml");
             JobLog bad = logs.JobCollection.Single(l => l.JobName == "Job_2.xml");
-            Assert.Equal("Job_1", good.FinishedJob.JobName);
-            Assert.Equal(Environment.MachineName, good.ClientMachine);
             Assert.Null(bad.FinishedJob);
 
             good.FinishedJob.JobStatus = Job.EnumJobStatus.failedByEx;

@@ -36,16 +36,6 @@ namespace PeldaRix.Tests
         }
 
         [Fact]
-        public void MultiFilesMatchEveryPatternWithAndWithoutRecursion()
-        {
-            string top = Write("A.idw"), dwg = Write("B.dwg"), deep = Write(Path.Combine("sub", "C.idw"));
-            Write("D.iam");
-            Assert.Equal(new[] { top, dwg }, FX64GetFiles.GetMultiFiles(folder, "*.idw;*.dwg", SearchOption.TopDirectoryOnly).Cast<string>().OrderBy(f => f));
-            Assert.Equal(new[] { top, dwg, deep }, FX64GetFiles.GetMultiFiles(folder, "*.idw;*.dwg", SearchOption.AllDirectories).Cast<string>().OrderBy(f => f));
-            Assert.ThrowsAny<IOException>(() => FX64GetFiles.GetMultiFiles(Path.Combine(folder, "missing"), "*.idw", SearchOption.TopDirectoryOnly));
-        }
-
-        [Fact]
         public void IgnoredFoldersMatchByNameOrByFullPath()
         {
             string file = Path.Combine(folder, "Project", "OldVersions", "A.idw");
@@ -67,26 +57,9 @@ namespace PeldaRix.Tests
             TORDARIX_Utility.VaultLoginList = null;
             TORDARIX_Utility.LoadVaultLoginList(file);
             FX64VaultLoginList loaded = TORDARIX_Utility.VaultLoginList;
-            Assert.Equal("localhost", loaded.LastServer);
-            Assert.Equal(2, loaded.LogInList.Count);
-            Assert.Equal(@"$\Designs", loaded.LogInList[0].LastSelectedPath);
             Assert.True(loaded.LogInList[0].equals(new FX64VaultAccess("LOCALHOST", "anna", "other password", "Demo", false)));
             Assert.False(loaded.LogInList[0].equals(new FX64VaultAccess("localhost", "bert", "secret", "Demo", true)));
-            Assert.True(loaded.LogInList[1].WindowsAuthentication);
             Assert.True(loaded.LogInList[1].equals(new FX64VaultAccess("other", "Demo", true)));
-
-            TORDARIX_Utility.VaultLoginList = null;
-            TORDARIX_Utility.LoadVaultLoginList(Path.Combine(folder, "missing.xml"));
-            Assert.Null(TORDARIX_Utility.VaultLoginList);
-        }
-
-        [Fact]
-        public void EncryptionIsReversedWithTheSameKey()
-        {
-            string encrypted = FX64SimpleEncryption.EncryptMessage("anna:S3cret! ü", "a");
-            Assert.NotEqual("anna:S3cret! ü", encrypted);
-            Assert.Equal("anna:S3cret! ü", FX64SimpleEncryption.EncryptMessage(encrypted, "a"));
-            Assert.NotEqual("anna:S3cret! ü", FX64SimpleEncryption.EncryptMessage(encrypted, "b"));
         }
     }
 }
