@@ -21,6 +21,7 @@ namespace PeldaRix_JobViewer
         private readonly PeldaRix.frmMain owner;
         private readonly HashSet<JobLog> failedLogs = new HashSet<JobLog>();
         private bool sortDescending = true;
+        private readonly bool german = TORDARIX_Utility.Language == "Deutsch";
 
         private SplitContainer splJobs;
         private ListView lvwJobs;
@@ -34,7 +35,6 @@ namespace PeldaRix_JobViewer
         {
             this.owner = owner;
             InitializeComponent();
-            bool german = TORDARIX_Utility.Language == "Deutsch";
             this.Text = german ? "PeldaRix Jobberichte" : "PeldaRix job reports";
             cmdSendAgain.Text = german ? "Job erneut senden" : "Send job again";
             cmdClose.Text = german ? "Schließen" : "Close";
@@ -87,7 +87,7 @@ namespace PeldaRix_JobViewer
                 }
             }
             lvwReport.EndUpdate();
-            labResult.Text = log == null ? "" : job == null ? log.JobName + (TORDARIX_Utility.Language == "Deutsch" ? ": ungültiges Jobprotokoll" : ": invalid job log")
+            labResult.Text = log == null ? "" : job == null ? log.JobName + (german ? ": ungültiges Jobprotokoll" : ": invalid job log")
                 : job.JobName + ": " + job.JobSuccess + " (" + job.JobStatus + "), " + job.GetJobProgress();
             cmdSendAgain.Enabled = job != null && (failedLogs.Contains(log) || job.JobStatus == Job.EnumJobStatus.Failed || job.JobStatus == Job.EnumJobStatus.failedByEx);
         }

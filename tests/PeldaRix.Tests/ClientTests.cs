@@ -98,6 +98,12 @@ namespace PeldaRix.Tests
             return file;
         }
 
+        /// <summary>bin/, where the client and explorer.exe lie; the client is started from there.</summary>
+        private static string ProgramFolder
+        {
+            get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ClientTests).Assembly.Location), "../../../../bin")); }
+        }
+
         private static frmMain NewForm(params string[] args)
         {
             var app = new SingletonApplication(args);
@@ -347,7 +353,7 @@ namespace PeldaRix.Tests
                 All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = list;
                 dialog.AcceptButton.PerformClick();
             };
-            Environment.CurrentDirectory = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ClientTests).Assembly.Location), "../../../../bin"));
+            Environment.CurrentDirectory = ProgramFolder;
             Click("cmdSelectedFileLocationsToList_Click");
             Assert.Equal(drawings.CheckedItems.Cast<ListViewItem>().Select(i => i.Text), File.ReadAllLines(list));
         }
@@ -448,7 +454,7 @@ namespace PeldaRix.Tests
             Assert.Equal(7, finished.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_2").ImageIndex);
 
             finished.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_1").Selected = true;
-            Environment.CurrentDirectory = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(ClientTests).Assembly.Location), "../../../../bin"));
+            Environment.CurrentDirectory = ProgramFolder;
             Click("openJobFolderToolStripMenuItem_Click");
             Assert.Empty(dialogs);
             Assert.Equal("xdg-open " + success.TargetDirectory, Recorded().Trim());
