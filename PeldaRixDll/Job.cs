@@ -227,7 +227,8 @@ namespace PeldaRixDll
         /// <summary>The log's file name.</summary>
         public string JobName { get; set; }
         public DateTime CreationTime { get; set; }
-        public string ClientMachine { get { return FinishedJob == null ? "" : FinishedJob.ClientMachine ?? ""; } }
+        /// <summary>A log that can't be read counts as this machine's, so that it is listed as invalid.</summary>
+        public string ClientMachine { get { return FinishedJob == null ? Environment.MachineName : FinishedJob.ClientMachine ?? ""; } }
         /// <summary>The job read from the log; null when the log can't be read.</summary>
         public Job FinishedJob { get; set; }
         internal string Folder;

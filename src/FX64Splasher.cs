@@ -101,9 +101,8 @@ namespace PeldaRix
             // Calls the public parameterless constructor on the splash thread, so the form's
             // handle belongs to that thread and every later access must go through Invoke.
             object tmpSplashInstance = FormType.InvokeMember(null, BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.CreateInstance, null, null, null);
-            // The handle is made here, before the form is published below: until then a Status call from
-            // the main thread found InvokeRequired false and changed the form on its own thread while
-            // this thread was still making its windows.
+            // The handle is made on this thread before the form is published below, so that a Status
+            // call from the main thread finds InvokeRequired true and goes through Invoke.
             if (tmpSplashInstance is Control) { IntPtr splashHandle = ((Control)tmpSplashInstance).Handle; }
 
             oSplashDialog = tmpSplashInstance as System.Windows.Forms.Form;

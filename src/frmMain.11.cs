@@ -496,6 +496,8 @@ namespace PeldaRix
             tabctlProject.Selecting -= TabControl_Selecting;
 
             chkUnsortiert.Visible = e.TabPage.Name == "tabList";
+            // The inner tab control gets its window before the shared pages move into it.
+            foreach (Control c in e.TabPage.Controls) { IntPtr h = c.Handle; }
 
             switch (e.TabPage.Name)
             {
@@ -557,8 +559,11 @@ namespace PeldaRix
             cmdBack.Enabled = ((this.SelectedTab == this.tabVault || this.SelectedTab == this.tabProject || this.SelectedTab == this.tabList) && e.TabPage == this.tabPageFiles) || e.TabPage == this.tabPageJob;
             
             cmdJobViewer.Visible = e.TabPage == this.tabPageJob;
+            // Mono stacks a list view's header under its items when the list was laid out while hidden;
+            // laying the lists out again once the page is shown puts the headers back on top.
+            if (e.TabPage == this.tabPageJob) BeginInvoke(new MethodInvoker(() => { foreach (ListView list in new ListView[] { lvwJobList, lvwFinishedJobs, lvwServer }) { list.BeginUpdate(); list.EndUpdate(); } }));
             
-            chkRecurse_Folder.Visible = SelectedTab == tabFolder && e.TabPage == tabFolder_Source;
+            chkRecurse_Folder.Visible = SelectedTab == tabFolder && (e.TabPage == tabFolder_Source || e.TabPage == tabPageFiles);
             
             
         }

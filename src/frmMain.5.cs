@@ -209,10 +209,13 @@ namespace PeldaRix
                 {
                     trvFolders.BeginUpdate();
                     trvFolders.Nodes[0].Expand();
+                    TreeNode restoredNode = trvFolders.SelectedNode;
                     foreach (TreeNode node in trvFolders.Nodes[0].Nodes)
                     {
                         node.Expand();
                     }
+                    // Each expansion selects and lists its folder; the restored folder is selected and listed again.
+                    if (restoredNode != null && trvFolders.SelectedNode != restoredNode) { trvFolders.SelectedNode = restoredNode; FillFilesDLL((Autodesk.Connectivity.WebServices.Folder)restoredNode.Tag); }
                     trvFolders.EndUpdate();
                 }
             }

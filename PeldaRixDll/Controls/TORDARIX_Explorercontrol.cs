@@ -242,8 +242,27 @@ namespace TORDARIX_Explorer
                 files = Enumerable.Empty<string>();
             }
             if (!recursiveFileSearch) return files;
-            // Linked folders are not followed: a link to a parent would loop.
-            return files.Concat(SubFolders(folder).Where(sub => (System.IO.File.GetAttributes(sub) & FileAttributes.ReparsePoint) == 0).SelectMany(MatchingFiles));
+            return files.Concat(SubFolders(folder).Where(NotLinked).SelectMany(MatchingFiles));
+        }
+
+        /// <summary>
+        /// False for a linked folder, which is not followed since a link to a parent would loop,
+        /// and for one that vanished or can't be read since it was listed.
+        /// </summary>
+        private static bool NotLinked(string folder)
+        {
+            try
+            {
+                return (System.IO.File.GetAttributes(folder) & FileAttributes.ReparsePoint) == 0;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
         }
 
         private void FillFiles()

@@ -73,13 +73,13 @@ namespace FX64JobServer
             System.IO.File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + message + Environment.NewLine);
         }
 
-        /// <summary>"host;state%job#…|jobs folder", written anew so that the client's watcher sees a new file.</summary>
         /// <summary>A job's entry in the status line: name#state#owner#domain#done/total.</summary>
         private static string Entry(Job job, string state, int done, int total)
         {
             return job.JobName + "#" + state + "#" + job.ClientUser + "#" + Environment.UserDomainName + "#" + done + "/" + total;
         }
 
+        /// <summary>"host;state%job#…|jobs folder", written anew so that the client's watcher sees a new file.</summary>
         private static void WriteStatus(string job, string state = "Online")
         {
             string message = host + ";" + state + (job == null ? "" : "%" + job) + "|" + jobsFolder;

@@ -64,8 +64,10 @@ namespace Inventor
                 else if (line.StartsWith("Sheet:", StringComparison.OrdinalIgnoreCase))
                 {
                     string[] parts = line.Substring(6).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    Enum.TryParse("k" + parts.ElementAtOrDefault(0) + "DrawingSheetSize", true, out DrawingSheetSizeEnum size);
-                    Enum.TryParse("k" + parts.ElementAtOrDefault(1) + "PageOrientation", true, out PageOrientationTypeEnum orientation);
+                    DrawingSheetSizeEnum size;
+                    PageOrientationTypeEnum orientation;
+                    Enum.TryParse("k" + parts.ElementAtOrDefault(0) + "DrawingSheetSize", true, out size);
+                    Enum.TryParse("k" + parts.ElementAtOrDefault(1) + "PageOrientation", true, out orientation);
                     SheetList.Add(new Sheet { Size = size == 0 ? DrawingSheetSizeEnum.kDefaultDrawingSheetSize : size,
                         Orientation = orientation == 0 ? PageOrientationTypeEnum.kDefaultPageOrientation : orientation });
                 }
@@ -132,7 +134,8 @@ namespace Inventor
             {
                 lock (opened)
                 {
-                    if (!opened.TryGetValue(index, out ApprenticeServerDocument document))
+                    ApprenticeServerDocument document;
+                    if (!opened.TryGetValue(index, out document))
                         opened[index] = document = ApprenticeServerComponent.Read(paths[index - 1], true);
                     return document;
                 }

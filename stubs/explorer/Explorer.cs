@@ -1,6 +1,7 @@
 // Stand-in for Windows Explorer (explorer.exe): hands the folder or host it is asked to show to the
-// desktop's opener, xdg-open. "\\host" becomes smb://host/. Mono's launcher removes the backslashes
-// of a Windows-style argument ("\\host" arrives as "\host", "/home/u\Job" as "/home/uJob"), so a path
+// desktop's opener, xdg-open. A network path, "\\host" or "\\host\share\…", becomes smb://host/share/…/.
+// Mono's launcher removes the backslashes of a Windows-style argument ("\\host" arrives as "\host",
+// "/home/u\Job" as "/home/uJob"), so a network path is told by its first backslash alone, and a path
 // that does not exist is looked up again, folder by folder, with the separators put back.
 using System;
 using System.Diagnostics;
@@ -14,8 +15,8 @@ namespace Explorer
         static int Main(string[] args)
         {
             string target = string.Join(" ", args).Trim().Trim('"');
-            if (target.StartsWith("\\") && target.TrimStart('\\').IndexOfAny(new[] { '\\', '/' }) < 0)
-                target = "smb://" + target.TrimStart('\\') + "/";
+            if (target.StartsWith("\\"))
+                target = "smb://" + target.Replace('\\', '/').Trim('/') + "/";
             else
             {
                 target = target.Replace('\\', '/');
