@@ -40,6 +40,8 @@ namespace PeldaRix.Tests
             Write("Vaults/Demo/Designs/Housing.ipt", "");
             Write("Vaults/Demo/Drawings/Pump.idw", "Ref: ../Designs/Pump.iam\nSheet: A3 Landscape\n");
             Write("Vaults/Demo/Drawings/Pump.dwg", "Ref: ../Designs/Pump.iam\nSheet: A3 Landscape\n");
+            Write("Vaults/Demo/Designs/Parts/Gear.ipt", "");
+            Write("Vaults/Demo/Drawings/Archive/Notes.txt", "");
             record = Write("record.txt", "");
             foreach (string tool in new[] { "xdg-open", "xdg-email" })
                 Process.Start("chmod", "+x " + Write("tools/" + tool, "#!/bin/sh\necho \"$(basename $0) $*\" >> " + record + "\n")).WaitForExit();
@@ -166,7 +168,33 @@ namespace PeldaRix.Tests
             string status = Path.Combine(exchange, "Status", "MessageFile.txt");
             File.WriteAllText(status, "jobhost;Online%|" + Path.Combine(exchange, "Jobs"));
             Call("readMessageFile", status);
+            // The server list lies on the Job page, where the user sends; Mono tells the selected items only of a list
+            // that has its window.
+            IntPtr window = Field<ListView>("lvwServer").Handle;
             Field<ListView>("lvwServer").Items[0].Selected = true;
+        }
+
+        /// <summary>
+        /// The Vault tab's drawing list once the program's refresh, which a thread starts when the Files page opens,
+        /// has ended with its image thread: no call of this form is left queued when the test ends.
+        /// </summary>
+        private bool VaultRefreshed(int count)
+        {
+            return Pump(() =>
+            {
+                Thread refresh = Field<Thread>("tRefreshDrawingList"), images = Field<Thread>("tGetImageProperties");
+                return refresh != null && !refresh.IsAlive && (images == null || !images.IsAlive) && Drawings().Length == count;
+            });
+        }
+
+        /// <summary>Logs into the example vault through the login button, as a user does.</summary>
+        private void LogIn()
+        {
+            form.SelectedTab = Field<TabPage>("tabVault");
+            Field<CheckBox>("chkWinAuth").Checked = true;
+            Field<ComboBox>("cmbServer").Text = "localhost";
+            Field<ComboBox>("cmbVault").Text = "Demo";
+            Click("cmdLogIn_Click");
         }
 
         private static IEnumerable<Control> All(Control parent)
@@ -226,14 +254,24 @@ namespace PeldaRix.Tests
         [Fact]
         public void FolderTabSendsTheCheckedDrawingsOfTheFolderAndItsSubfoldersAsAJob()
         {
+            // The program starts on the folder tab.
+            form = NewForm();
+            form.AppSettings.bFolderOriented = true;
+            form.AppSettings.bProjectOriented = form.AppSettings.VaultProject = form.AppSettings.bFileList = false;
             ShowForm();
             ServerOnline();
             answer = dialog => { if (dialog is frmNoAccess) Field<Button>(dialog, "cmdContinue").PerformClick(); else dialog.Close(); };
-            form.SelectedTab = Field<TabPage>("tabFolder");
-            Field<CheckBox>("chkRecurse_Folder").Checked = true;
+            Assert.Same(Field<TabPage>("tabFolder"), form.SelectedTab);
+            CheckBox recurse = Field<CheckBox>("chkRecurse_Folder");
+            Assert.True(recurse.Visible);
+            recurse.Checked = true;
             var explorer = Field<TORDARIX_Explorer.TORDARIX_Explorercontrol>("ctlFolderExplorer");
             explorer.SetSelelectedPath(Path.Combine(folder, "Workspace", "Drawings"));
             foreach (ListViewItem item in explorer.lvwFiles.Items) item.Checked = !((string)item.Tag).EndsWith("Frame.idw");
+            Click("cmdNext_Click");
+            Assert.False(recurse.Visible);
+            Click("cmdBackTab_Click");
+            Assert.True(recurse.Visible);
             Click("cmdNext_Click");
             foreach (CheckBox output in Field<Panel>("pnlConfig").Controls.OfType<CheckBox>()) output.Checked = false;
 
@@ -295,12 +333,8 @@ namespace PeldaRix.Tests
         public void VaultLoginListsAFoldersFilesAndTheAssemblysDrawings()
         {
             ShowForm();
-            form.SelectedTab = Field<TabPage>("tabVault");
-            Field<CheckBox>("chkWinAuth").Checked = true;
-            Field<ComboBox>("cmbServer").Text = "localhost";
-            Field<ComboBox>("cmbVault").Text = "Demo";
             Assert.Equal("Login", Field<Button>("cmdLogIn").Text);
-            Click("cmdLogIn_Click");
+            LogIn();
             TreeView folders = Field<TreeView>("trvFolders");
             Assert.Equal(new[] { "Designs", "Drawings" }, folders.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
 
@@ -309,7 +343,7 @@ namespace PeldaRix.Tests
             Assert.Equal(new[] { "Housing.ipt", "Pump.iam" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(n => n));
             files.Items.Cast<ListViewItem>().Single(i => i.Text == "Pump.iam").Selected = true;
             Click("cmdNext_Click");
-            Assert.True(Pump(() => Drawings().Length == 2));
+            Assert.True(VaultRefreshed(2));
             Assert.Equal(new[] { "Pump.dwg", "Pump.idw" }, Drawings().OrderBy(d => d));
         }
 
@@ -317,20 +351,16 @@ namespace PeldaRix.Tests
         public void VaultSearchHandsItsDrawingsToTheFileListWithTheDwgChecked()
         {
             ShowForm();
-            form.SelectedTab = Field<TabPage>("tabVault");
-            Assert.NotNull(form.Vault.Login("tester", "", "localhost", "Demo", (Autodesk.DataManagement.Client.Framework.Vault.Currency.Connections.AuthenticationFlags)8));
-            answer = dialog => { if (!(dialog is Dialogs.frmSearchVault)) dialog.Close(); };
-            using (var search = new Dialogs.frmSearchVault(form, form.Vault.con.WebServiceManager))
+            LogIn();
+            answer = dialog =>
             {
-                search.Shown += (s, e) =>
-                {
-                    All(search).OfType<TextBox>().Single().Text = "pump";
-                    All(search).OfType<Button>().Single(b => b.Name == "cmdSearch").PerformClick();
-                    All(search).OfType<Button>().Single(b => b.Name == "cmdShow").PerformClick();
-                };
-                Assert.Equal(DialogResult.OK, search.ShowDialog(form));
-            }
-            Assert.True(Pump(() => Drawings().Length == 2), string.Join("; ", dialogs));
+                if (!(dialog is Dialogs.frmSearchVault)) { dialog.Close(); return; }
+                All(dialog).OfType<TextBox>().Single().Text = "pump";
+                All(dialog).OfType<Button>().Single(b => b.Name == "cmdSearch").PerformClick();
+                All(dialog).OfType<Button>().Single(b => b.Name == "cmdShow").PerformClick();
+            };
+            Click("searchVaultToolStripMenuItem_Click");
+            Assert.True(VaultRefreshed(2), string.Join("; ", dialogs));
             Assert.All(Field<ListView>("lvwFiles").Items.Cast<ListViewItem>(), i => Assert.Equal("Pump.iam", i.Text));
             Assert.Contains("Pump.dwg", Field<ListView>("lvwDrawings").CheckedItems.Cast<ListViewItem>().Select(i => i.Text));
         }
@@ -383,19 +413,28 @@ namespace PeldaRix.Tests
         }
 
         [Fact]
-        public void ClosingSavesTabAndOutputsAndTheNextStartRestoresThem()
+        public void ClosingSavesTabOutputsAndVaultFolderAndTheNextStartRestoresThem()
         {
             ShowForm();
-            form.SelectedTab = Field<TabPage>("tabFolder");
-            Field<CheckBox>("chkPDF").Checked = true;
-            Field<CheckBox>("chkDXF").Checked = false;
+            LogIn();
+            TreeView folders = Field<TreeView>("trvFolders");
+            TreeNode designs = folders.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Designs");
+            designs.Expand();
+            folders.SelectedNode = designs.Nodes.Cast<TreeNode>().Single(n => n.Text == "Parts");
+            Field<CheckBox>("chkPDF").Checked = false;
+            Field<CheckBox>("chkDXF").Checked = true;
             form.Close();
 
             form = null;
             ShowForm();
-            Assert.Same(Field<TabPage>("tabFolder"), form.SelectedTab);
-            Assert.True(Field<CheckBox>("chkPDF").Checked);
-            Assert.False(Field<CheckBox>("chkDXF").Checked);
+            Assert.Same(Field<TabPage>("tabVault"), form.SelectedTab);
+            Assert.False(Field<CheckBox>("chkPDF").Checked);
+            Assert.True(Field<CheckBox>("chkDXF").Checked);
+            // The login walks back to the saved folder; expanding the other first-level folders afterwards leaves it selected.
+            LogIn();
+            folders = Field<TreeView>("trvFolders");
+            Assert.Equal(@"$\Designs\Parts", folders.SelectedNode.FullPath);
+            Assert.Equal(new[] { "Gear.ipt" }, Field<ListView>("lvwFiles").Items.Cast<ListViewItem>().Select(i => i.Text));
         }
 
         [Theory]
@@ -404,33 +443,61 @@ namespace PeldaRix.Tests
         public void FinishedJobIsCopiedToTheTargetAndAnalysed(bool directoryStructure, string copy)
         {
             ShowForm();
-            string jobs = Path.Combine(exchange, "Jobs"), target = Path.Combine(folder, "Target");
-            typeof(frmMain).GetField("useSubfolder", Any).SetValue(form, true);
-            Field<FX64AutoConverterSettings>("_converterSettings").DefaultConverterTarget = target;
+            ReturnJob("Job_1", "Finished", directoryStructure);
 
-            // The job as the client sent it, and as the job server wrote it back with its output.
-            var job = new Job { JobName = "Job_1", ServerJobDirectory = jobs, TargetDirectory = target + "\\Job_1\\" };
-            Field<List<Job>>("oUnfinishedJobs").Add(job);
-            string pdf = Write("Exchange/Jobs/Job_1/PDF/Frame.pdf", "");
-            var drawing = new InventorFile(Path.Combine(folder, "Workspace", "Frame.idw"), 1);
-            drawing.ExportedFiles.Add(new FileAndStatus { File = pdf, Status = SuccessEnum.Success });
-            var finished = new Job { JobName = "Job_1", ServerJobDirectory = jobs, TargetDirectory = job.TargetDirectory };
-            finished.DrawingFiles.Add(drawing);
-            finished.PDFSettings.Activated = true;
-            finished.PDFSettings.RebuildDirectoryStructure = directoryStructure;
-            FX64Serialization.writeXML(finished, Path.Combine(exchange, "JobLogs", "Job_1.xml"));
-
-            string status = Path.Combine(exchange, "Status", "MessageFile.txt");
-            foreach (string state in new[] { "Proceeding#u#d#0/1", "Finished#u#d#1/1" })
-            {
-                File.WriteAllText(status, Dns() + ";Online%Job_1#" + state + "|" + jobs);
-                Call("readMessageFile", status);
-            }
-
+            string target = Path.Combine(folder, "Target");
             string copied = directoryStructure ? Path.Combine(target, "Job_1", folder.TrimStart('/'), copy.Substring(6)) : Path.Combine(target, copy);
             Assert.True(File.Exists(copied), copied);
             Assert.Equal(AnalysisResultEnum.FullSuccess, Field<Job>("oCurrentJob").JobSuccess);
             Assert.Empty(Field<List<Job>>("oUnfinishedJobs"));
+        }
+
+        [Fact]
+        public void FailedJobsNoticeOffersNoneOfTheFoldersOfTheJobBeforeIt()
+        {
+            ShowForm();
+            var notices = new List<List<string>>();
+            answer = dialog =>
+            {
+                if (dialog is frmPopup) notices.Add(Field<List<string>>(dialog, "allTargetFolders"));
+                dialog.Close();
+            };
+            ReturnJob("Job_1", "Finished", false);
+            Assert.True(Pump(() => notices.Count == 1));
+            Assert.NotEmpty(notices[0]);
+
+            ReturnJob("Job_2", "Failed", false);
+            Assert.True(Pump(() => notices.Count == 2));
+            Assert.Empty(notices[1]);
+        }
+
+        /// <summary>
+        /// A job as the client sent it, given back by the job server: a finished one with its PDF in JobLogs, a failed
+        /// one without output in FailedJobs; the client reads its states from the status line.
+        /// </summary>
+        private void ReturnJob(string name, string state, bool directoryStructure)
+        {
+            string jobs = Path.Combine(exchange, "Jobs"), target = Path.Combine(folder, "Target");
+            typeof(frmMain).GetField("useSubfolder", Any).SetValue(form, true);
+            Field<FX64AutoConverterSettings>("_converterSettings").DefaultConverterTarget = target;
+            var job = new Job { JobName = name, ServerJobDirectory = jobs, TargetDirectory = target + "\\" + name + "\\" };
+            Field<List<Job>>("oUnfinishedJobs").Add(job);
+
+            var drawing = new InventorFile(Path.Combine(folder, "Workspace", "Frame.idw"), 1);
+            var returned = new Job { JobName = name, ServerJobDirectory = jobs, TargetDirectory = job.TargetDirectory };
+            returned.DrawingFiles.Add(drawing);
+            returned.PDFSettings.Activated = true;
+            returned.PDFSettings.RebuildDirectoryStructure = directoryStructure;
+            if (state == "Finished")
+                drawing.ExportedFiles.Add(new FileAndStatus { File = Write("Exchange/Jobs/" + name + "/PDF/Frame.pdf", ""), Status = SuccessEnum.Success });
+            FX64Serialization.writeXML(returned, Path.Combine(exchange, state == "Finished" ? "JobLogs" : "FailedJobs", name + ".xml"));
+
+            string status = Path.Combine(exchange, "Status", "MessageFile.txt");
+            foreach (string line in new[] { "Proceeding#u#d#0/1", state + "#u#d#1/1" })
+            {
+                File.WriteAllText(status, Dns() + ";Online%" + name + "#" + line + "|" + jobs);
+                Call("readMessageFile", status);
+            }
         }
 
         private static string Dns()
@@ -446,12 +513,14 @@ namespace PeldaRix.Tests
             var failed = new Job { JobName = "Job_2", JobSuccess = AnalysisResultEnum.conversionFailed };
             FX64Serialization.writeXML(success, Path.Combine(exchange, "JobLogs", "Job_1.xml"));
             FX64Serialization.writeXML(failed, Path.Combine(exchange, "FailedJobs", "Job_2.xml"));
+            Write("Exchange/JobLogs/Job_3.xml", "<Job><broken");
             Call("SetFinishedJobsToList", new object[] { null });
             ListView finished = Field<ListView>("lvwFinishedJobs");
             // Mono tells the selected items only of a list that has its window.
             IntPtr window = finished.Handle;
             Assert.Equal(5, finished.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_1").ImageIndex);
             Assert.Equal(7, finished.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_2").ImageIndex);
+            Assert.Equal("invalid", finished.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_3").SubItems[3].Text);
 
             finished.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_1").Selected = true;
             Environment.CurrentDirectory = ProgramFolder;
@@ -461,25 +530,31 @@ namespace PeldaRix.Tests
         }
 
         [Fact]
-        public void JobViewerListsTheNewestLogsFirstWithTheFailedOnes()
+        public void JobViewerListsTheNewestLogsFirstWithTheFailedOnesAndSendsAFailedJobAgain()
         {
             ShowForm();
+            ServerOnline();
             DateTime now = DateTime.Now;
             foreach (var log in new[] { Tuple.Create("JobLogs", "Job_A", 3), Tuple.Create("FailedJobs", "Job_B", 1), Tuple.Create("JobLogs", "Job_C", 2) })
             {
                 string file = Path.Combine(exchange, log.Item1, log.Item2 + ".xml");
-                FX64Serialization.writeXML(new Job { JobName = log.Item2 }, file);
+                FX64Serialization.writeXML(new Job { JobName = log.Item2, ServerJobDirectory = Path.Combine(exchange, "Jobs") }, file);
                 File.SetLastWriteTime(file, now.AddMinutes(-log.Item3));
             }
             string[] listed = null;
             answer = dialog =>
             {
+                if (dialog is frmNoAccess) { Field<Button>(dialog, "cmdContinue").PerformClick(); return; }
                 if (!(dialog is PeldaRix_JobViewer.frmMain)) { dialog.Close(); return; }
-                listed = Field<ListView>(dialog, "lvwJobs").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                ListView jobs = Field<ListView>(dialog, "lvwJobs");
+                listed = jobs.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                jobs.Items.Cast<ListViewItem>().Single(i => i.Text == "Job_B").Selected = true;
+                Field<Button>(dialog, "cmdSendAgain").PerformClick();
                 dialog.Close();
             };
             Click("cmdJobViewer_Click");
             Assert.Equal(new[] { "Job_B", "Job_C", "Job_A" }, listed);
+            Assert.Equal("Job_B", FX64Serialization.readXML<Job>(Path.Combine(exchange, "IncomingJobs", "Job_B.xml")).JobName);
         }
 
         [Fact]
@@ -505,6 +580,37 @@ namespace PeldaRix.Tests
                 Click("tspConfig_Click");
                 Assert.Equal("/out/pdf", Field<FX64AutoConverterSettings>("_converterSettings").PdfSettings.CustomSavePath);
                 Assert.Equal(new[] { drawing }, explorer.SelectedFiles);
+            }
+            finally
+            {
+                File.WriteAllText(file, original);
+            }
+        }
+
+        [Fact]
+        public void ConfigurationProgramOpensOnItsPageAndWritesOnlyOnOk()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(PeldaRixConfiguration.frmMain).Assembly.Location), "PeldaRixConfiguration.xml");
+            string original = File.ReadAllText(file);
+            MethodInfo main = typeof(PeldaRixConfiguration.frmMain).Assembly.GetType("PeldaRixConfiguration.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            Watch();
+            try
+            {
+                foreach (string button in new[] { "cmdCancel", "cmdOK" })
+                {
+                    string page = null;
+                    answer = dialog =>
+                    {
+                        page = dialog.Controls.OfType<TabControl>().Single().SelectedTab.Name;
+                        All(dialog).OfType<Button>().Single(b => b.Name == "cmdNew").PerformClick();
+                        dialog.Controls.OfType<Button>().Single(b => b.Name == button).PerformClick();
+                    };
+                    main.Invoke(null, new object[] { new[] { "tabPrinter" } });
+                    Assert.Equal("tabPrinter", page);
+                    if (button == "cmdCancel") Assert.Equal(original, File.ReadAllText(file));
+                }
+                FX64PrinterConfigurations written = FX64Serialization.readXML<FX64AutoConverterSettings>(file).PlotterSettings.Configurations;
+                Assert.Equal("Configuration " + written.Printers.Count, written.Printers.Last().ConfigurationName);
             }
             finally
             {

@@ -7,8 +7,17 @@ namespace PeldaRix.Tests
 {
     public class FirstFilesTests
     {
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        private static void AssertLink(LinkLabel.Link link, string name, int start, int length)
+        {
+            Assert.Equal(name, link.Name);
+            Assert.Equal(start, link.Start);
+            Assert.Equal(length, link.Length);
+        }
 
         [Fact]
         public void NoAccessLinksTargetAndHostOnlyForUncPaths()
@@ -17,14 +26,14 @@ namespace PeldaRix.Tests
             {
                 var links = Field<LinkLabel>(unc, "linkJobFolder").Links;
                 Assert.Equal(2, links.Count);
-                Assert.Equal(("Target Directory", 0, 15), (links[0].Name, links[0].Start, links[0].Length));
-                Assert.Equal(("Host", 18, 3), (links[1].Name, links[1].Start, links[1].Length));
+                AssertLink(links[0], "Target Directory", 0, 15);
+                AssertLink(links[1], "Host", 18, 3);
             }
             using (var local = new frmNoAccess(@"C:\jobs\Job1", "srv"))
             {
                 var links = Field<LinkLabel>(local, "linkJobFolder").Links;
                 Assert.Single(links);
-                Assert.Equal(("Host", 15, 3), (links[0].Name, links[0].Start, links[0].Length));
+                AssertLink(links[0], "Host", 15, 3);
             }
         }
     }

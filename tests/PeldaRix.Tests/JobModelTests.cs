@@ -10,9 +10,15 @@ namespace PeldaRix.Tests
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "PeldaRixTests", Guid.NewGuid().ToString("N"));
 
-        public JobModelTests() => Directory.CreateDirectory(folder);
+        public JobModelTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
 
-        public void Dispose() => Directory.Delete(folder, true);
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
 
         private static InventorFile Drawing(string path, params SuccessEnum[] outputs)
         {

@@ -12,9 +12,15 @@ namespace PeldaRix.Tests
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "PeldaRixTests", Guid.NewGuid().ToString("N"));
 
-        public UtilityTests() => Directory.CreateDirectory(folder);
+        public UtilityTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
 
-        public void Dispose() => Directory.Delete(folder, true);
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
 
         private string Write(string relativePath, string text = "")
         {
