@@ -561,7 +561,17 @@ namespace PeldaRix
             cmdJobViewer.Visible = e.TabPage == this.tabPageJob;
             // Mono stacks a list view's header under its items when the list was laid out while hidden;
             // laying the lists out again once the page is shown puts the headers back on top.
-            if (e.TabPage == this.tabPageJob) BeginInvoke(new MethodInvoker(() => { foreach (ListView list in new ListView[] { lvwJobList, lvwFinishedJobs, lvwServer }) { list.BeginUpdate(); list.EndUpdate(); } }));
+            if (e.TabPage == this.tabPageJob)
+            {
+                BeginInvoke(new MethodInvoker(() =>
+                {
+                    foreach (ListView list in new ListView[] { lvwJobList, lvwFinishedJobs, lvwServer })
+                    {
+                        list.BeginUpdate();
+                        list.EndUpdate();
+                    }
+                }));
+            }
             
             chkRecurse_Folder.Visible = SelectedTab == tabFolder && (e.TabPage == tabFolder_Source || e.TabPage == tabPageFiles);
             

@@ -215,7 +215,11 @@ namespace PeldaRix
                         node.Expand();
                     }
                     // Each expansion selects and lists its folder; the restored folder is selected and listed again.
-                    if (restoredNode != null && trvFolders.SelectedNode != restoredNode) { trvFolders.SelectedNode = restoredNode; FillFilesDLL((Autodesk.Connectivity.WebServices.Folder)restoredNode.Tag); }
+                    if (restoredNode != null && trvFolders.SelectedNode != restoredNode)
+                    {
+                        trvFolders.SelectedNode = restoredNode;
+                        FillFilesDLL((Autodesk.Connectivity.WebServices.Folder)restoredNode.Tag);
+                    }
                     trvFolders.EndUpdate();
                 }
             }

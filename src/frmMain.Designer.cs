@@ -621,9 +621,9 @@ namespace PeldaRix
 			this.labPartFullName.Margin = new Padding(2, 0, 2, 0);
 			this.labPartFullName.Name = "labPartFullName";
 			this.labPartFullName.Size = new Size(40, 17);
-			this.labPartFullName.UseCompatibleTextRendering = true;
 			this.labPartFullName.TabIndex = 47;
 			this.labPartFullName.Text = "label1";
+			this.labPartFullName.UseCompatibleTextRendering = true;
 			this.labDrawingFullName.AutoSize = true;
 			this.labDrawingFullName.BackColor = Color.White;
 			this.labDrawingFullName.BorderStyle = BorderStyle.FixedSingle;
@@ -632,9 +632,9 @@ namespace PeldaRix
 			this.labDrawingFullName.Margin = new Padding(2, 0, 2, 0);
 			this.labDrawingFullName.Name = "labDrawingFullName";
 			this.labDrawingFullName.Size = new Size(40, 17);
-			this.labDrawingFullName.UseCompatibleTextRendering = true;
 			this.labDrawingFullName.TabIndex = 48;
 			this.labDrawingFullName.Text = "label1";
+			this.labDrawingFullName.UseCompatibleTextRendering = true;
 			this.splitFilesTab.Dock = DockStyle.Fill;
 			this.splitFilesTab.FixedPanel = FixedPanel.Panel1;
 			this.splitFilesTab.Location = new Point(2, 2);

@@ -283,6 +283,8 @@ namespace PeldaRix
                     {
                         this.Location = AppSettings.frmMainLocation;
                         this.Size = AppSettings.frmMainSize;
+                        // Windows keeps a form at its MinimumSize when a smaller Size is set; Mono does not.
+                        this.Size = new Size(Math.Max(this.Width, this.MinimumSize.Width), Math.Max(this.Height, this.MinimumSize.Height));
                     }
                 }
                 this.splitFilesTab.SplitterDistance = AppSettings.splitFilesTabSplitterDistance;

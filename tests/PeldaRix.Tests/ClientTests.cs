@@ -415,6 +415,8 @@ namespace PeldaRix.Tests
         [Fact]
         public void ClosingSavesTabOutputsAndVaultFolderAndTheNextStartRestoresThem()
         {
+            // The settings file outlives a run: what an earlier run saved is replaced by values that this test doesn't expect.
+            new Properties.Settings { VaultProject = false, PDFActivated = true, DXFActivated = false }.Save();
             ShowForm();
             LogIn();
             TreeView folders = Field<TreeView>("trvFolders");
@@ -425,6 +427,8 @@ namespace PeldaRix.Tests
             Field<CheckBox>("chkDXF").Checked = true;
             form.Close();
 
+            // As in a new process, the next start reads the Vault logins only from the file that the close wrote.
+            TORDARIX_Utility.VaultLoginList = new FX64VaultLoginList();
             form = null;
             ShowForm();
             Assert.Same(Field<TabPage>("tabVault"), form.SelectedTab);
