@@ -497,7 +497,10 @@ namespace PeldaRix
 
             chkUnsortiert.Visible = e.TabPage.Name == "tabList";
             // The inner tab control gets its window before the shared pages move into it.
-            foreach (Control c in e.TabPage.Controls) { IntPtr h = c.Handle; }
+            foreach (Control c in e.TabPage.Controls)
+            {
+                IntPtr h = c.Handle;
+            }
 
             switch (e.TabPage.Name)
             {
