@@ -174,16 +174,8 @@ namespace PeldaRix
                 // use the invoke method to call from another thread
                 oSplashDialog.Invoke((SplashOpacityChangedHandle)((val) => { oSplashInterface.SetOpacityValue(val); }), value);
                 // Any opacity below 1.0 hides the form and only exactly 1.0 shows it, e.g. 0.99
-                // makes it invisible. This assignment runs on the calling thread, not through
-                // Invoke.
-                if (value < 1.0)
-                {
-                    oSplashDialog.Visible = false;
-                }
-                else
-                {
-                    oSplashDialog.Visible = true;
-                }
+                // makes it invisible. The visibility is set on the splash thread too.
+                oSplashDialog.Invoke((SplashVisibleChangedHandle)((vis) => { oSplashInterface.SetFormVisibility(vis); }), value >= 1.0);
             }
         }
 

@@ -651,7 +651,17 @@ namespace PeldaRix
 			{
 				if ( !System.IO.Directory.Exists( target ) )
 				{
-					System.IO.Directory.CreateDirectory( target );
+					// A target folder that can't be made skips this format alone; the files stay
+					// on the server.
+					try
+					{
+						System.IO.Directory.CreateDirectory( target );
+					}
+					catch ( Exception ex )
+					{
+						FX64_Utility.Log( "CreateDirectory: " + ex.ToString() );
+						return;
+					}
 				}
 
 				foreach ( string file in System.IO.Directory.GetFiles( source ) )
@@ -835,8 +845,17 @@ namespace PeldaRix
 
 						FolderTarget = System.IO.Path.Combine( FolderTarget, System.IO.Path.GetFileName( file ) );
 
-						// Unlike CopyFolder, this overwrites an existing target.
-						System.IO.File.Copy( file, FolderTarget, true );
+						// Unlike CopyFolder, this overwrites an existing target. A file that can't be
+						// replaced stays on the server, and the next file is copied.
+						try
+						{
+							System.IO.File.Copy( file, FolderTarget, true );
+						}
+						catch ( Exception ex )
+						{
+							FX64_Utility.Log( "Copy " + file + ": " + ex.ToString() );
+							continue;
+						}
                         allFileTargets.Add(FolderTarget);
                         try
 						{

@@ -691,6 +691,7 @@ namespace PeldaRix
                     System.Diagnostics.Process.Start("explorer.exe", Path.GetDirectoryName(sfd.FileName));
                 }
             }
+            sfd.Dispose();
         }
 
         private void cmdSelectedFileLocationsToList_Click(object sender, EventArgs e)
@@ -715,6 +716,7 @@ namespace PeldaRix
                     System.Diagnostics.Process.Start("explorer.exe", Path.GetDirectoryName(sfd.FileName));
                 }
             }
+            sfd.Dispose();
         }
 
         public void AddExternalJob(Job externalJob)

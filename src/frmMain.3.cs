@@ -444,12 +444,12 @@ namespace PeldaRix
 
         private void alleSelektierenToolStripMenuItem1_Click(object sender, EventArgs e)
         {
+            // Nodes[0] is the root; these handlers do nothing while no tree is loaded.
+            if (trvAssembly.Nodes.Count == 0) return;
             // AfterCheck is detached so that checking many nodes does not refresh the drawing list
             // once per node; it is reattached and called once by hand at the end.
             trvAssembly.AfterCheck -= trvAssembly_AfterCheck;
 
-            // Nodes[0] is the root; these handlers expect the tree to be filled and throw if it is
-            // empty.
             trvAssembly.Nodes[0].Checked = true;
 
             if (trvAssembly.SelectedNode != null)
@@ -470,6 +470,7 @@ namespace PeldaRix
 
         private void alleDeselektierenToolStripMenuItem1_Click(object sender, EventArgs e)
         {
+            if (trvAssembly.Nodes.Count == 0) return;
             trvAssembly.AfterCheck -= trvAssembly_AfterCheck;
 
             trvAssembly.Nodes[0].Checked = false;
@@ -490,15 +491,15 @@ namespace PeldaRix
 
         private void selektionUmkehrenToolStripMenuItem1_Click(object sender, EventArgs e)
         {
+            if (trvAssembly.Nodes.Count == 0) return;
             trvAssembly.AfterCheck -= trvAssembly_AfterCheck;
 
             trvAssembly.Nodes[0].Checked = !trvAssembly.Nodes[0].Checked;
 
             if (trvAssembly.SelectedNode != null)
             {
-                // The selected node is set to unchecked rather than inverted, and only its
-                // children are inverted.
-                trvAssembly.SelectedNode.Checked = false;
+                // The selected node and its children are inverted; the root was inverted above.
+                if (trvAssembly.SelectedNode != trvAssembly.Nodes[0]) trvAssembly.SelectedNode.Checked = !trvAssembly.SelectedNode.Checked;
                 InvertAllNodes(trvAssembly.SelectedNode.Nodes);
             }
             else

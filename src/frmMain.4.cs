@@ -657,7 +657,8 @@ namespace PeldaRix
                     TORDARIX_Utility.Log("SetObjectToXML failed; Savepath: "+(sDestination));
                 }
 
-                oUnfinishedJobs.Add(NewJob);
+                // Only a job that reached the server is followed.
+                if (isOk) oUnfinishedJobs.Add(NewJob);
 
             }
             catch (Exception er)

@@ -389,6 +389,12 @@ namespace PeldaRix
                             catch { }
                         }
                     }
+                    // No child has the saved name (the folder is gone): the walk ends at this folder.
+                    if (bSelectingNode)
+                    {
+                        sLastSelectedVaultFolder.Clear();
+                        bSelectingNode = false;
+                    }
                 }
                 else
                 {
@@ -719,8 +725,8 @@ namespace PeldaRix
 
         /// <summary>
         /// This shows a given file set, such as search results, and clears the folder selection. A
-        /// null or empty array leaves the current list untouched. Here the yes/no column comes
-        /// before the user and date columns, the reverse of the folder listing.
+        /// null or empty array leaves the current list untouched. The columns are the folder
+        /// listing's: user, date, then yes/no.
         /// </summary>
         internal void FillFilesDLL(Autodesk.Connectivity.WebServices.File[] oFiles)
         {
@@ -753,11 +759,10 @@ namespace PeldaRix
                             tmpListItem.ImageIndex = GetImageIndex(oFile.Name);
                             tmpListItem.Tag = oFile;
                             tmpListItem.SubItems.Add(oFile.VerNum.ToString());
-                            // A file that is both locked and checked out gets two pairs of user
-                            // and date columns, one added in each branch below.
+                            // A locked file shows its creator and check-in date, a checked-out one
+                            // its checkout user; locked takes precedence, as in the folder listing.
                             if (oFile.CheckedOut || oFile.Locked)
                             {
-                                tmpListItem.SubItems.Add(_yesString);
                                 if (oFile.Locked)
                                 {
                                     tmpListItem.SubItems.Add(oFile.CreateUserName);
@@ -766,7 +771,7 @@ namespace PeldaRix
                                     tmpListItem.ForeColor = Color.Green;
                                     tmpListItem.Font = new Font(tmpListItem.Font, FontStyle.Bold);
                                 }
-                                if (oFile.CheckedOut)
+                                else if (oFile.CheckedOut)
                                 {
                                     if (Vault.con != null)
                                     {
@@ -781,9 +786,11 @@ namespace PeldaRix
                                         tmpListItem.Font = new Font(tmpListItem.Font, FontStyle.Bold);
                                     }
                                 }
+                                tmpListItem.SubItems.Add(_yesString);
                             }
                             else
                             {
+                                tmpListItem.SubItems.Add(oFile.CreateUserName);
                                 tmpListItem.SubItems.Add(oFile.CkInDate.ToShortDateString() + " " + oFile.CkInDate.ToShortTimeString());
                                 tmpListItem.SubItems.Add(_noString);
                                 tmpListItem.ForeColor = Color.DimGray;

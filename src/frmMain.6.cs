@@ -279,9 +279,8 @@ namespace PeldaRix
             {
                 try
                 {
-                    // The list was just sorted newest first, so this picks the most recent job of
-                    // this machine and treats it as the job that has just finished.
-                    JobLog log = activeLogs.JobCollection.FirstOrDefault();
+                    // The log of the job that has just finished, found by its file name.
+                    JobLog log = activeLogs.JobCollection.FirstOrDefault(jl => Path.GetFileNameWithoutExtension(jl.JobName) == argCurrentJob.JobName);
 
                     if (log != null)
                     {
@@ -445,6 +444,12 @@ namespace PeldaRix
             catch
             {
             }
+            finally
+            {
+                // Each drawing is closed once its row is filled.
+                if (_drawing != null) _drawing.Close();
+                _drawing = null;
+            }
         }
 
         private void GetDrawingsFromFile(string FileName, bool Append)
@@ -595,9 +600,11 @@ namespace PeldaRix
 
                 // The Inventor thumbnail is a picture handle. It is wrapped as a metafile so that
                 // it can be scaled to the box size.
-                Metafile MetaFile = new Metafile(new IntPtr(IpicDisp.Handle), new WmfPlaceableFileHeader());
-                Image.GetThumbnailImageAbort myCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                myPicBox.Image = MetaFile.GetThumbnailImage(myPicBox.Width, myPicBox.Height, myCallBack, System.IntPtr.Zero);
+                using (Metafile MetaFile = new Metafile(new IntPtr(IpicDisp.Handle), new WmfPlaceableFileHeader()))
+                {
+                    Image.GetThumbnailImageAbort myCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                    myPicBox.Image = MetaFile.GetThumbnailImage(myPicBox.Width, myPicBox.Height, myCallBack, System.IntPtr.Zero);
+                }
                 return true;
             }
             catch (Exception)
@@ -780,6 +787,10 @@ namespace PeldaRix
                 return true;
             }
             catch { return false; }
+            finally
+            {
+                if (_appR_Drawing != null) _appR_Drawing.Close();
+            }
         }
     }
 }

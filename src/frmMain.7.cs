@@ -68,6 +68,10 @@ namespace PeldaRix
                 showError = true;
                 return false;
             }
+            finally
+            {
+                if (appDoc != null) appDoc.Close();
+            }
         }
 
         internal System.Windows.Forms.ListViewItem ServerListViewItem
@@ -238,6 +242,7 @@ namespace PeldaRix
                 catch
                 {
                 }
+                oAssy.Close();
             }
         }
 
@@ -331,11 +336,14 @@ namespace PeldaRix
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                // A BOM that can't be read marks nothing as reference only.
+                FX64_Utility.Log("CheckOccurrenceReferenceStatus: " + oDoc.FullFileName + "\r" + ex.ToString());
+                return false;
             }
-            // The result is true when no row for the file is found, when every matching row is
-            // Reference, or when any exception was swallowed above.
+            // The result is true when no row for the file is found, or when every matching row is
+            // Reference.
             return true;
         }
 

@@ -346,6 +346,7 @@ namespace PeldaRix
 						{
 							fileListWarningDlg.ShowDialog();
 						}));
+						fileListWarningDlg.Dispose();
 					}
 				}
 				
@@ -548,7 +549,7 @@ namespace PeldaRix
 				{
 					// Relative project paths start with "." and are resolved against the project
 					// folder. For example, a root of C:\P with .\Lib gives C:\P\Lib.
-					pathList.Add(Path.GetFullPath(projectRoot + _apprentice.DesignProjectManager.ActiveDesignProject.WorkspacePath));
+					pathList.Add(Path.GetFullPath(Path.Combine(projectRoot, _apprentice.DesignProjectManager.ActiveDesignProject.WorkspacePath)));
 				}
 				else
 				{
@@ -561,7 +562,7 @@ namespace PeldaRix
 				{
 					if (prpath.Path.StartsWith("."))
 					{
-						pathList.Add(Path.GetFullPath(projectRoot + prpath.Path));
+						pathList.Add(Path.GetFullPath(Path.Combine(projectRoot, prpath.Path)));
 					}
 					else
 					{
@@ -575,7 +576,7 @@ namespace PeldaRix
 			{
 				if (_apprentice.DesignProjectManager.ActiveDesignProject.ContentCenterPath.StartsWith("."))
 				{
-					pathList.Add(Path.GetFullPath(projectRoot + _apprentice.DesignProjectManager.ActiveDesignProject.ContentCenterPath));
+					pathList.Add(Path.GetFullPath(Path.Combine(projectRoot, _apprentice.DesignProjectManager.ActiveDesignProject.ContentCenterPath)));
 				}
 				else
 				{
@@ -585,7 +586,7 @@ namespace PeldaRix
 				{
 					if (prpath.Path.StartsWith("."))
 					{
-						pathList.Add(Path.GetFullPath(projectRoot + prpath.Path));
+						pathList.Add(Path.GetFullPath(Path.Combine(projectRoot, prpath.Path)));
 					}
 					else
 					{
@@ -599,7 +600,7 @@ namespace PeldaRix
 				{
 					if (prpath.Path.StartsWith("."))
 					{
-						pathList.Add(Path.GetFullPath(projectRoot + prpath.Path));
+						pathList.Add(Path.GetFullPath(Path.Combine(projectRoot, prpath.Path)));
 					}
 					else
 					{

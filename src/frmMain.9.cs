@@ -63,8 +63,8 @@ namespace PeldaRix
 								{
 									// Assembly and part entries must match the drawing's
 									// referenced file by full path, ignoring case. A presentation
-									// (.ipn) entry instead takes the first assembly or part that
-									// the referenced document itself references.
+									// (.ipn) entry that the drawing references instead takes the
+									// first assembly or part that the presentation references.
 									if (Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".iam" || Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".ipt")
 									{
 										if (apprenticeServerDocument.FullFileName.ToLower().Equals(fileAndReference2.InventorFile.ToLower()))
@@ -77,7 +77,7 @@ namespace PeldaRix
 											break;
 										}
 									}
-									else if (Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".ipn")
+									else if (Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".ipn" && apprenticeServerDocument.FullFileName.ToLower().Equals(fileAndReference2.InventorFile.ToLower()))
 									{
 										foreach (Inventor.ApprenticeServerDocument apprenticeServerDocument2 in apprenticeServerDocument.ReferencedDocuments.OfType<Inventor.ApprenticeServerDocument>())
 										{
@@ -501,7 +501,7 @@ namespace PeldaRix
 		{
 			object obj = null;
 			_reportClass = new FX64JobReport();
-			GetObjectFromXML(sTarget + "Report.xml", out obj, ((object)_reportClass).GetType());
+			if (GetObjectFromXML(sTarget + "Report.xml", out obj, ((object)_reportClass).GetType())) _reportClass = (FX64JobReport)obj;
 			foreach (FX64JobReportFile reportFile in _reportClass.ReportFiles)
 			{
 				if (!reportFile.FileSucessfull)

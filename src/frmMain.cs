@@ -304,7 +304,6 @@ namespace PeldaRix
             tGetImageProperties = new Thread(GetImagePropertiesDLL);
             tGetImageProperties.Name = "GetImageProperties";
             tGetImageProperties.Start();
-            GetImagePropertiesDLL();
 
             // PreselectFiles is used once and then cleared. A drawing is checked when any entry
             // contains, ignoring case, the name built from column 0 followed by ".dwg". Because

@@ -53,10 +53,9 @@ namespace PeldaRix
                 invokeParameter[0] = cmdRefreshVault;
                 invokeParameter[1] = 1;
                 Invoke(delegateGetImageIndexFromListViewItem, invokeParameter);
-                // MethodInvoker.Invoke calls the delegate directly on the current thread, not
-                // through the form's Invoke, so this Clear runs on the worker thread.
-                new MethodInvoker(() => lvwDrawings.Items.Clear()
-                ).Invoke();
+                // The list is cleared on the UI thread, through the form's Invoke.
+                Invoke(new MethodInvoker(() => lvwDrawings.Items.Clear()
+                ));
 
                 IterateNodes(trvAssembly.Nodes);
             }
@@ -178,9 +177,11 @@ namespace PeldaRix
                         reader.ReadInt16();     // Fetch as ShortInt - Ignore return
                         reader.ReadInt16();     // Fetch as ShortInt - Ignore return
                         reader.ReadInt16();     // Fetch as ShortInt - Ignore return
-                        Metafile meta = new Metafile(reader.BaseStream);
-                        // Create Requested Size - (width, height)
-                        image = meta.GetThumbnailImage(width, height, getThumbnailImageAbort, IntPtr.Zero);
+                        using (Metafile meta = new Metafile(reader.BaseStream))
+                        {
+                            // Create Requested Size - (width, height)
+                            image = meta.GetThumbnailImage(width, height, getThumbnailImageAbort, IntPtr.Zero);
+                        }
                     }
                     else
                     {
@@ -188,9 +189,11 @@ namespace PeldaRix
                         // before decoding; without this the image decoder would start four bytes
                         // into the data.
                         memStream.Seek(0, SeekOrigin.Begin);
-                        Image img = Image.FromStream(memStream, true, false);
-                        // Create Requested Size - (width, height)
-                        image = img.GetThumbnailImage(width, height, getThumbnailImageAbort, IntPtr.Zero);
+                        using (Image img = Image.FromStream(memStream, true, false))
+                        {
+                            // Create Requested Size - (width, height)
+                            image = img.GetThumbnailImage(width, height, getThumbnailImageAbort, IntPtr.Zero);
+                        }
                     }
                 }
                 catch { }
@@ -836,12 +839,11 @@ namespace PeldaRix
                 {
                     if (item.ServerAdress == vaultLogIn.ServerAdress)  // only one login per vault server is allowed so far
                     {
-                        // AutoLogin is not copied to an existing entry, so a changed auto-login
-                        // choice is not saved for a known server.
                         item.UserName = vaultLogIn.UserName;
                         item.Password = vaultLogIn.Password;
                         item.WindowsAuthentication = vaultLogIn.WindowsAuthentication;
                         item.Vault = vaultLogIn.Vault;
+                        item.AutoLogin = vaultLogIn.AutoLogin;
                         found = true;
                         break;
                     }

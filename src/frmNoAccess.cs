@@ -37,6 +37,7 @@ namespace PeldaRix {
             sTargetDirectory = argTargetDirectory;
             linkJobFolder.Text = sTargetDirectory;
             linkJobFolder.Links.Add(0, sTargetDirectory.Length, sTargetDirectory);
+            linkJobFolder.Links[0].Name = "Target Directory";
         }
 
         /// <summary>

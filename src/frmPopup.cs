@@ -36,20 +36,20 @@ namespace PeldaRix
             int desktopRight = rect.Right - this.Width;
             int desktopBottom = rect.Bottom - this.Height;
 
-            // Rows per column, e.g. a 1040-pixel-high working area gives 11.
-            int maxHeight = (int)Math.Floor(((double)rect.Height / 90));
+            // Rows per column, e.g. a 1040-pixel-high working area gives 8.
+            int maxHeight = (int)Math.Floor(((double)rect.Height / this.Height));
 
             // Counts popups already open and not being disposed. This form has no handle yet, so
             // it is not included.
             int popupCount = Application.OpenForms.OfType<frmPopup>().Count(frm => (!frm.Disposing) && !frm.IsDisposed);
             if (popupCount > 0)
             {
-                // Row within the column is count % maxHeight, e.g. 12 open with 11 rows gives row
+                // Row within the column is count % maxHeight, e.g. 9 open with 8 rows gives row
                 // 1.
                 desktopBottom = rect.Bottom - this.Height - this.Height * (popupCount % maxHeight);
                 if (popupCount >= maxHeight) {
-                    // Same example: Ceiling(12 / 11) = 2, so x = right - 2 * width.
-                    int column = (int)Math.Ceiling((double)popupCount / (double)maxHeight);
+                    // Same example: Floor(9 / 8) + 1 = 2, so x = right - 2 * width.
+                    int column = (int)Math.Floor((double)popupCount / (double)maxHeight) + 1;
                     desktopRight = rect.Right - column * this.Width; 
                 }
             }
@@ -96,8 +96,9 @@ namespace PeldaRix
 
             // check if target folders' parent is target folder, too (no subfolders)
             List<string> selectedTargetFolders2 = selectedTargetFolders.Select(item => Path.GetDirectoryName(item)).Distinct().ToList();
-            // If every folder shares one parent, only that parent is opened.
-            if (selectedTargetFolders2.Count == 1) selectedTargetFolders = selectedTargetFolders2;
+            // If several folders share one parent, only that parent is opened; a single folder, or
+            // folders in drive roots (no parent), are opened themselves.
+            if (selectedTargetFolders.Count > 1 && selectedTargetFolders2.Count == 1 && selectedTargetFolders2[0] != null) selectedTargetFolders = selectedTargetFolders2;
 
             // ask if multiple folders should be opened
             if (selectedTargetFolders.Count > 5)

@@ -103,6 +103,11 @@ namespace Inventor
 
         /// <summary>No renderer: there is never a preview picture.</summary>
         public object Thumbnail { get { return null; } }
+
+        /// <summary>Ends the document's use; the file was read whole at Open, so nothing stays open.</summary>
+        public void Close()
+        {
+        }
     }
 
     public class ApprenticeServerDrawingDocument : ApprenticeServerDocument

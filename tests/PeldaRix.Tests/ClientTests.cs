@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -234,6 +235,8 @@ namespace PeldaRix.Tests
         {
             ShowForm();
             form.SelectedTab = Field<TabPage>("tabProject");
+            // Select all before any assembly is loaded leaves the tree's check handler in place.
+            Click("alleSelektierenToolStripMenuItem1_Click");
             Assert.Equal("Demo", Field<ListView>("lvwProjects").Items.Cast<ListViewItem>().Single().Text);
             Field<TORDARIX_Explorer.TORDARIX_Explorercontrol>("ctlProjectExplorer").SetSelelectedPath(Path.Combine(folder, "Workspace", "Machine.iam"));
             Click("cmdNext_Click");
@@ -334,9 +337,12 @@ namespace PeldaRix.Tests
         {
             ShowForm();
             Assert.Equal("Login", Field<Button>("cmdLogIn").Text);
+            // The folder saved at the last logout is gone: the walk back ends at its parent, and the other folders still expand.
+            TORDARIX_Utility.VaultLoginList.LogInList.Add(new FX64VaultAccess("localhost", "Demo", false) { LastSelectedPath = @"$\Designs\Gone" });
             LogIn();
             TreeView folders = Field<TreeView>("trvFolders");
             Assert.Equal(new[] { "Designs", "Drawings" }, folders.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(new[] { "Archive" }, folders.Nodes[0].Nodes[1].Nodes.Cast<TreeNode>().Select(n => n.Text));
 
             Call("trvFolders_NodeMouseClick", folders, new TreeNodeMouseClickEventArgs(folders.Nodes[0].Nodes[0], MouseButtons.Left, 1, 0, 0));
             ListView files = Field<ListView>("lvwFiles");
@@ -362,6 +368,8 @@ namespace PeldaRix.Tests
             Click("searchVaultToolStripMenuItem_Click");
             Assert.True(VaultRefreshed(2), string.Join("; ", dialogs));
             Assert.All(Field<ListView>("lvwFiles").Items.Cast<ListViewItem>(), i => Assert.Equal("Pump.iam", i.Text));
+            // The found files fill the same columns as a folder's: name, version, user, check-in date, locked or checked out.
+            Assert.All(Field<ListView>("lvwFiles").Items.Cast<ListViewItem>(), i => Assert.Equal(Field<string>("_noString"), i.SubItems[4].Text));
             Assert.Contains("Pump.dwg", Field<ListView>("lvwDrawings").CheckedItems.Cast<ListViewItem>().Select(i => i.Text));
         }
 
@@ -447,8 +455,12 @@ namespace PeldaRix.Tests
         public void FinishedJobIsCopiedToTheTargetAndAnalysed(bool directoryStructure, string copy)
         {
             ShowForm();
+            // The server's report names a drawing that failed.
+            FX64Serialization.writeXML(new FX64JobReport { ReportFiles = { new FX64JobReportFile { FileName = "Frame.idw" } } }, Write("Target/Job_1/Report.xml", ""));
             ReturnJob("Job_1", "Finished", directoryStructure);
 
+            var rows = (List<ListViewItem>)Field<ListView>("lvwServer").Items.Cast<ListViewItem>().Single(i => i.Text == Dns()).Tag;
+            Assert.Equal(6, rows.Single(i => i.Text == "Job_1").ImageIndex);
             string target = Path.Combine(folder, "Target");
             string copied = directoryStructure ? Path.Combine(target, "Job_1", folder.TrimStart('/'), copy.Substring(6)) : Path.Combine(target, copy);
             Assert.True(File.Exists(copied), copied);
@@ -457,22 +469,50 @@ namespace PeldaRix.Tests
         }
 
         [Fact]
-        public void FailedJobsNoticeOffersNoneOfTheFoldersOfTheJobBeforeIt()
+        public void FinishedJobsNoticeOpensTheFolderOfItsFilesAndAFailedJobsNoticeOffersNoneOfThem()
         {
             ShowForm();
             var notices = new List<List<string>>();
             answer = dialog =>
             {
-                if (dialog is frmPopup) notices.Add(Field<List<string>>(dialog, "allTargetFolders"));
-                dialog.Close();
+                if (!(dialog is frmPopup)) { dialog.Close(); return; }
+                notices.Add(Field<List<string>>(dialog, "allTargetFolders"));
+                // The first notice's link is clicked; it opens the folders and closes the notice.
+                if (notices.Count == 1) dialog.GetType().GetMethod("labLink_LinkClicked", Any).Invoke(dialog, new object[] { null, null });
+                else dialog.Close();
             };
+            Environment.CurrentDirectory = ProgramFolder;
             ReturnJob("Job_1", "Finished", false);
             Assert.True(Pump(() => notices.Count == 1));
             Assert.NotEmpty(notices[0]);
+            Assert.Equal("xdg-open " + Path.Combine(folder, "Target", "Job_1", "PDF"), Recorded().Trim());
 
             ReturnJob("Job_2", "Failed", false);
             Assert.True(Pump(() => notices.Count == 2));
             Assert.Empty(notices[1]);
+        }
+
+        [Fact]
+        public void NoticesStackUpTheScreenAndGoOnInANewColumnWithoutCoveringEachOther()
+        {
+            ShowForm();
+            answer = dialog => { if (!(dialog is frmPopup)) dialog.Close(); };
+            Rectangle area = Screen.GetWorkingArea(form.Location);
+            var shown = new List<frmPopup>();
+            try
+            {
+                while (shown.Count <= area.Height / 120)
+                {
+                    Call("ShowPopupNotification", "Job", 60000, Properties.Resources.back_success1);
+                    shown.Add(Application.OpenForms.OfType<frmPopup>().Last(popup => !shown.Contains(popup)));
+                }
+                Assert.All(shown, popup => Assert.InRange(popup.Top, area.Top, area.Bottom - popup.Height));
+                Assert.Equal(shown.Count, shown.Select(popup => popup.Location).Distinct().Count());
+            }
+            finally
+            {
+                foreach (frmPopup popup in shown) popup.Dispose();
+            }
         }
 
         /// <summary>
@@ -493,7 +533,14 @@ namespace PeldaRix.Tests
             returned.PDFSettings.Activated = true;
             returned.PDFSettings.RebuildDirectoryStructure = directoryStructure;
             if (state == "Finished")
+            {
                 drawing.ExportedFiles.Add(new FileAndStatus { File = Write("Exchange/Jobs/" + name + "/PDF/Frame.pdf", ""), Status = SuccessEnum.Success });
+                // The DXF folder can't be made (its custom path lies under a file); the other formats are copied all the same.
+                Write("Exchange/Jobs/" + name + "/DXF/Frame.dxf", "");
+                returned.DXFSettings.Activated = true;
+                returned.DXFSettings.UseDefaultSavePath = false;
+                returned.DXFSettings.CustomSavePath = Path.Combine(record, "DXF");
+            }
             FX64Serialization.writeXML(returned, Path.Combine(exchange, state == "Finished" ? "JobLogs" : "FailedJobs", name + ".xml"));
 
             string status = Path.Combine(exchange, "Status", "MessageFile.txt");
