@@ -389,11 +389,13 @@ namespace PeldaRix
                             catch { }
                         }
                     }
-                    // No child has the saved name (the folder is gone): the walk ends at this folder.
+                    // No child has the saved name (the folder is gone): the walk ends at this folder,
+                    // which is listed as the walk's last folder is.
                     if (bSelectingNode)
                     {
                         sLastSelectedVaultFolder.Clear();
                         bSelectingNode = false;
+                        FillFilesDLL((Autodesk.Connectivity.WebServices.Folder)e.Node.Tag);
                     }
                 }
                 else
