@@ -8,7 +8,6 @@ using System.Linq;
 using PeldaRixDll;
 
 using Inventor;
-using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 
 namespace PeldaRix
@@ -36,7 +35,7 @@ namespace PeldaRix
                         // through and counts as a match.
                         case LocationTypeEnum.kUnknownLocation:
                             string ques = "";
-                            if (FX64_Utility.Language == "Deutsch")
+                            if (TORDARIX_Utility.Language == "Deutsch")
                             {
                                 ques = "Der Dateipfad der gewählten Baugruppe konnte nicht mit dem aktuellen Projekt aufgelöst werden. Projekt und Baugruppe müssen zusammenpassen damit das Programm die referenzierten Zeichnungen zuverlässig finden kann!"
                                                     + System.Environment.NewLine + System.Environment.NewLine + "Trotzdem weitermachen?";
@@ -161,7 +160,7 @@ namespace PeldaRix
 
         internal void BuildTree()
         {
-            FX64_Utility.Log("BuildTree - IN");
+            TORDARIX_Utility.Log("BuildTree - IN");
             ApprenticeServerDocument oAssy;
             int iImage = 0;
 
@@ -194,7 +193,7 @@ namespace PeldaRix
                 asyNode.Tag = new FileAndReference(oAssy.FullFileName, string.Empty, false);
                 asyNode.SelectedImageIndex = asyNode.ImageIndex;
 
-                FX64_Utility.Log("TreeViewNode: " + oAssy.FullFileName);
+                TORDARIX_Utility.Log("TreeViewNode: " + oAssy.FullFileName);
                 
                 // execute invoked delegates on GUI thread
                 this.Invoke(new DelegateSetProgressBarStyle(SetProgressBarStyle), this.tspProgressBar1, ProgressBarStyle.Marquee);
@@ -210,7 +209,7 @@ namespace PeldaRix
                 for (int i = oAssy.ReferencedFiles.Count; i > 0; i--)
                 {
                     oDocs[iCounter] = oAssy.ReferencedFiles[i];
-                    FX64_Utility.Log("\t\tReferenced file: " + oDocs[iCounter].FullFileName);
+                    TORDARIX_Utility.Log("\t\tReferenced file: " + oDocs[iCounter].FullFileName);
                     // update index
                     iCounter++;
                 }
@@ -223,7 +222,7 @@ namespace PeldaRix
             }
             catch (Exception ex)
             {
-                FX64_Utility.Log("BuildTree: " + ex.ToString());
+                TORDARIX_Utility.Log("BuildTree: " + ex.ToString());
             }
 
             finally
@@ -267,7 +266,7 @@ namespace PeldaRix
                 }
                 catch (Exception ex)
                 {
-                    FX64_Utility.Log("\t\t\tForEach - GetComp: " + oDoc.FullFileName + "\r" + ex.ToString());
+                    TORDARIX_Utility.Log("\t\t\tForEach - GetComp: " + oDoc.FullFileName + "\r" + ex.ToString());
                     // If a node fails, it still goes into the tree, tagged with an empty file name
                     // and no reference flag. GetSubNodesPaths then collects that empty path once.
                     objNode.Tag = new FileAndReference(string.Empty, string.Empty, false);
@@ -284,7 +283,7 @@ namespace PeldaRix
                     for (int i = oDoc.ReferencedFiles.Count; i > 0; i--)
                     {
                         oDocs2[iCounter] = oDoc.ReferencedFiles[i];
-                        FX64_Utility.Log("\t\t\t\tReferenced file: " + oDocs2[iCounter].FullFileName);
+                        TORDARIX_Utility.Log("\t\t\t\tReferenced file: " + oDocs2[iCounter].FullFileName);
                         // update index
                         iCounter++;
                     }
@@ -294,7 +293,7 @@ namespace PeldaRix
                 }
                 catch (Exception ex)
                 {
-                    FX64_Utility.Log("GetComponents: " + ex.ToString());
+                    TORDARIX_Utility.Log("GetComponents: " + ex.ToString());
                 }
             }
         }
@@ -339,7 +338,7 @@ namespace PeldaRix
             catch (Exception ex)
             {
                 // A BOM that can't be read marks nothing as reference only.
-                FX64_Utility.Log("CheckOccurrenceReferenceStatus: " + oDoc.FullFileName + "\r" + ex.ToString());
+                TORDARIX_Utility.Log("CheckOccurrenceReferenceStatus: " + oDoc.FullFileName + "\r" + ex.ToString());
                 return false;
             }
             // The result is true when no row for the file is found, or when every matching row is
@@ -432,10 +431,10 @@ namespace PeldaRix
         {
             try
             {
-                FX64_Utility.Log("GetSubNodesPaths");
+                TORDARIX_Utility.Log("GetSubNodesPaths");
                 foreach (TreeNode node in oNodes)
                 {
-                    FX64_Utility.Log("ForEachNode: " + node.Text);
+                    TORDARIX_Utility.Log("ForEachNode: " + node.Text);
                     // Every node's Tag is expected to be a FileAndReference. Any other Tag throws,
                     // and the catch then ends the walk of this collection.
                     myFileAndReference = (FileAndReference)node.Tag;
@@ -445,13 +444,13 @@ namespace PeldaRix
                     if (!sComponentsPaths.Contains(myFileAndReference.InventorFile))
                         sComponentsPaths.Add(myFileAndReference.InventorFile);
 
-                    FX64_Utility.Log("FileAndRef - InventorFile: " + myFileAndReference.InventorFile);
+                    TORDARIX_Utility.Log("FileAndRef - InventorFile: " + myFileAndReference.InventorFile);
                     GetSubNodesPaths(node.Nodes);
                 }
             }
             catch (Exception ex)
             {
-                FX64_Utility.Log("GetSubNodesPaths: " + ex.ToString());
+                TORDARIX_Utility.Log("GetSubNodesPaths: " + ex.ToString());
             }
         }
     }

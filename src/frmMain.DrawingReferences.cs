@@ -11,7 +11,6 @@ using Autodesk.Connectivity.WebServices;
 using PeldaRixConfiguration;
 using PeldaRixDll;
 using File = System.IO.File;
-using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {
@@ -35,11 +34,11 @@ namespace PeldaRix
 				}
 				catch
 				{
-					FX64_Utility.Log("Failed to open with Apprentice: " + argFilePath);
+					TORDARIX_Utility.Log("Failed to open with Apprentice: " + argFilePath);
 					argListViewItem.Tag = null;
 					return false;
 				}
-				FX64_Utility.Log("ReferencedFilesCount: " + _drawing.ReferencedFiles.Count.ToString());
+				TORDARIX_Utility.Log("ReferencedFilesCount: " + _drawing.ReferencedFiles.Count.ToString());
 				// With no referenced files, the drawing can still match only when both FastSearch
 				// and EqualName are set. In that case it falls through to the comparison by name
 				// only.
@@ -70,7 +69,7 @@ namespace PeldaRix
 										if (apprenticeServerDocument.FullFileName.ToLower().Equals(fileAndReference2.InventorFile.ToLower()))
 										{
 											fileAndReference = fileAndReference2;
-											FX64_Utility.Log("ReferencedFile: " + apprenticeServerDocument.FullFileName + " referenced by " + argFilePath);
+											TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument.FullFileName + " referenced by " + argFilePath);
 											// This break leaves only the inner loop, so later
 											// referenced files keep overwriting fileAndReference.
 											// The last match found wins.
@@ -84,7 +83,7 @@ namespace PeldaRix
 											if (Path.GetExtension(apprenticeServerDocument2.FullFileName).ToLower() == ".iam" || Path.GetExtension(apprenticeServerDocument2.FullFileName).ToLower() == ".ipt")
 											{
 												fileAndReference = new FileAndReference(apprenticeServerDocument2.FullFileName, "", fileAndReference2.OccurrenceIsReference);
-												FX64_Utility.Log("ReferencedFile: " + apprenticeServerDocument2.FullFileName + " referenced by " + argFilePath);
+												TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument2.FullFileName + " referenced by " + argFilePath);
 												break;
 											}
 										}
@@ -100,7 +99,7 @@ namespace PeldaRix
 								if (Path.GetExtension(apprenticeServerDocument3.FullFileName).ToLower() == ".iam" || Path.GetExtension(apprenticeServerDocument3.FullFileName).ToLower() == ".ipt")
 								{
 									fileAndReference = new FileAndReference(apprenticeServerDocument3.FullFileName, "", false);
-									FX64_Utility.Log("ReferencedFile: " + apprenticeServerDocument3.FullFileName + " referenced by " + argFilePath);
+									TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument3.FullFileName + " referenced by " + argFilePath);
 									break;
 								}
 								// ReferencedDocuments is indexed from 1 as a COM collection. An
@@ -109,7 +108,7 @@ namespace PeldaRix
 								if (Path.GetExtension(apprenticeServerDocument3.FullFileName).ToLower() == ".ipn" && Path.GetExtension(apprenticeServerDocument3.ReferencedDocuments[1].FullFileName).ToLower() == ".iam")
 								{
 									fileAndReference = new FileAndReference(apprenticeServerDocument3.ReferencedDocuments[1].FullFileName, "", false);
-									FX64_Utility.Log("ReferencedFile: " + apprenticeServerDocument3.ReferencedDocuments[1].FullFileName + " referenced by " + argFilePath);
+									TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument3.ReferencedDocuments[1].FullFileName + " referenced by " + argFilePath);
 									break;
 								}
 							}
@@ -125,7 +124,7 @@ namespace PeldaRix
 							if (Path.GetFileNameWithoutExtension(_drawing.FullFileName).Equals(Path.GetFileNameWithoutExtension(text)))
 							{
 								fileAndReference = new FileAndReference(text, "", false);
-								FX64_Utility.Log(string.Concat(new object[]
+								TORDARIX_Utility.Log(string.Concat(new object[]
 								{
 									"ReferencedFile (comparison by name only!): ",
 									fileAndReference,
@@ -144,7 +143,7 @@ namespace PeldaRix
 						}
 						return false;
 					}
-					FX64_Utility.Log("Add to reference list...");
+					TORDARIX_Utility.Log("Add to reference list...");
 					bool flag2 = false;
 					try
 					{
@@ -155,7 +154,7 @@ namespace PeldaRix
 					}
 					catch (Exception ex)
 					{
-						FX64_Utility.Log("new FileAndReference Error: " + ex.ToString());
+						TORDARIX_Utility.Log("new FileAndReference Error: " + ex.ToString());
 						flag2 = true;
 					}
 					try
@@ -166,7 +165,7 @@ namespace PeldaRix
 					}
 					catch (Exception ex)
 					{
-						FX64_Utility.Log("GetSize Error: " + ex.ToString());
+						TORDARIX_Utility.Log("GetSize Error: " + ex.ToString());
 						flag2 = true;
 					}
 					try
@@ -175,7 +174,7 @@ namespace PeldaRix
 					}
 					catch (Exception ex)
 					{
-						FX64_Utility.Log("GetOrientation Error: " + ex.ToString());
+						TORDARIX_Utility.Log("GetOrientation Error: " + ex.ToString());
 						flag2 = true;
 					}
 					try
@@ -184,20 +183,20 @@ namespace PeldaRix
 					}
 					catch (Exception ex)
 					{
-						FX64_Utility.Log("GetSheetCount Error: " + ex.ToString());
+						TORDARIX_Utility.Log("GetSheetCount Error: " + ex.ToString());
 						flag2 = true;
 					}
 					// Any failure while filling the sheet data removes the whole entry. Even so,
 					// the method still returns true.
 					if (flag2)
 					{
-						FX64_Utility.Log("Err - Remove last item");
+						TORDARIX_Utility.Log("Err - Remove last item");
 						_drawingReferences.RemoveAt(_drawingReferences.Count - 1);
 					}
-					FX64_Utility.Log("drawingReferencesCount: " + _drawingReferences.Count.ToString());
+					TORDARIX_Utility.Log("drawingReferencesCount: " + _drawingReferences.Count.ToString());
 					if (SelectedTab == tabFolder)
 					{
-						FX64_Utility.Log("Folder oriented...");
+						TORDARIX_Utility.Log("Folder oriented...");
 						argListViewItem = new ListViewItem(argFilePath);
 						// flag is set to false above and never changes, so the folder list item is
 						// built but never filled or added.
@@ -222,7 +221,7 @@ namespace PeldaRix
 			}
 			catch (Exception ex)
 			{
-				FX64_Utility.Log("Add GetFileAndReference: \r\r" + ex.ToString());
+				TORDARIX_Utility.Log("Add GetFileAndReference: \r\r" + ex.ToString());
 				if (argListViewItem != null)
 				{
 					argListViewItem.Tag = null;
@@ -243,7 +242,7 @@ namespace PeldaRix
 			TreeNode node = null;
 			try
 			{
-				FX64_Utility.Log("Compare References - IN");
+				TORDARIX_Utility.Log("Compare References - IN");
 				_currentNodeIndex = 0;
 				frmMain.DelegateSetProgressBarStyle method = new frmMain.DelegateSetProgressBarStyle(SetProgressBarStyle);
 				object[] args = new object[]
@@ -338,7 +337,7 @@ namespace PeldaRix
 			}
 			catch (Exception ex)
 			{
-				FX64_Utility.Log("Compare References: " + ex.ToString());
+				TORDARIX_Utility.Log("Compare References: " + ex.ToString());
 			}
 			finally
 			{
@@ -391,7 +390,7 @@ namespace PeldaRix
 					cmdAbortSearch.Visible = false;
 				};
 				Invoke(method19);
-				FX64_Utility.Log("Compare References - OUT");
+				TORDARIX_Utility.Log("Compare References - OUT");
 			}
 		}
 
@@ -532,7 +531,7 @@ namespace PeldaRix
 						nodeState.oNode = (TreeNode)enumerator.Current;
 						if (nodeState.oNode.Checked)
 						{
-							FX64_Utility.Log("IterateNodes - Node: " + nodeState.oNode.Tag.ToString());
+							TORDARIX_Utility.Log("IterateNodes - Node: " + nodeState.oNode.Tag.ToString());
 							frmMain.DelegateSetStatusLabelText method3 = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
 							object[] args = new object[]
 							{

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 using PeldaRixDll;
-using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {
@@ -18,7 +17,7 @@ namespace PeldaRix
 			lock (this.readLock)
 			{
 				Console.WriteLine("readMessageFile");
-				FX64_Utility.Log(@"readMessageFile: " + Path);
+				TORDARIX_Utility.Log(@"readMessageFile: " + Path);
 				string sMessage = "";
 				try
 				{
@@ -30,7 +29,7 @@ namespace PeldaRix
 						}
 						List<ListViewItem> liasSubItems = new List<ListViewItem>();
 						sMessage = System.IO.File.ReadAllText(Path);
-						FX64_Utility.Log(@"sMessage: " + sMessage);
+						TORDARIX_Utility.Log(@"sMessage: " + sMessage);
 						// The text before the first '%' or '|' is the user part, split on ';'.
 						// Field 1 "Local" means the message is ignored. A message without a ';'
 						// throws here, and the outer catch only logs it.
@@ -154,7 +153,7 @@ namespace PeldaRix
 																	// The empty ForceShutdown.xml file in the exchange
 																	// folder's IncomingJobs is the marker. Only its
 																	// existence matters.
-																	string sForceShutdownFile = System.IO.Path.Combine( FX64_Utility.getConfigKey( "StatusFolder", "LocalServerExchangeDirectory", System.IO.Path.Combine( System.IO.Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ), "Config\\FX64.ini" ), "" ), "IncomingJobs\\ForceShutdown.xml" );
+																	string sForceShutdownFile = System.IO.Path.Combine( TORDARIX_Utility.getConfigKey( "StatusFolder", "LocalServerExchangeDirectory", System.IO.Path.Combine( System.IO.Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ), "Config\\FX64.ini" ), "" ), "IncomingJobs\\ForceShutdown.xml" );
 																	System.IO.File.Create( sForceShutdownFile ).Close();
 																}
 																catch
@@ -162,8 +161,8 @@ namespace PeldaRix
 																}
 															}
 															Console.WriteLine( "Finished" );
-															FX64_Utility.Log( "Job finished" );
-															FX64_Utility.Log( "Create Target Directory: " + oCurrentJob.TargetDirectory );
+															TORDARIX_Utility.Log( "Job finished" );
+															TORDARIX_Utility.Log( "Create Target Directory: " + oCurrentJob.TargetDirectory );
 															// The job is taken off the unfinished list before it
 															// is replaced by the copy reloaded from JobLogs. The
 															// reloaded object provides the paths and per-format
@@ -225,7 +224,7 @@ namespace PeldaRix
 
 													case "Failed":
 														{
-															FX64_Utility.Log( "Job failed" );
+															TORDARIX_Utility.Log( "Job failed" );
 															allTargetFolders = new List<string>();
 															Console.WriteLine( "Failed" );
 															eSubItem.ImageIndex = 6;
@@ -245,7 +244,7 @@ namespace PeldaRix
 															}
 															catch ( Exception ex )
 															{
-																FX64_Utility.Log( "CreateDirectory: " + ex );
+																TORDARIX_Utility.Log( "CreateDirectory: " + ex );
 															}
 															FX64_JobAnalysis.AnalyzeJob( ref oCurrentJob );
 															BeginInvoke( new MethodInvoker( delegate
@@ -283,7 +282,7 @@ namespace PeldaRix
 				}
 				catch (Exception ex)
 				{
-					FX64_Utility.Log(ex.ToString());
+					TORDARIX_Utility.Log(ex.ToString());
 				}
 
 			}
@@ -318,7 +317,7 @@ namespace PeldaRix
 		{
 			string strcfg = System.IO.Path.Combine( System.IO.Path.GetDirectoryName( Assembly.GetExecutingAssembly().Location ), "Config\\FX64.ini" );
 			// The customization flag is re-read from FX64.ini on every copy.
-			bIxsaliaCustomization = FX64_Utility.getConfigKey( "Custom", "Ixsalia", strcfg, "false" ) == "true";
+			bIxsaliaCustomization = TORDARIX_Utility.getConfigKey( "Custom", "Ixsalia", strcfg, "false" ) == "true";
 
             // The caller's list is replaced, not appended to, so it only holds targets of this
             // job.
@@ -335,7 +334,7 @@ namespace PeldaRix
 				}
 				catch ( Exception ex1 )
 				{
-					FX64_Utility.Log( "unable to access files on server (" + oCurrentJob.ServerJobDirectory + "\\" + oCurrentJob.JobName + "): " + ex1.ToString() );
+					TORDARIX_Utility.Log( "unable to access files on server (" + oCurrentJob.ServerJobDirectory + "\\" + oCurrentJob.JobName + "): " + ex1.ToString() );
 				}
 
 				if ( datiArray.Length > 0 )
@@ -367,7 +366,7 @@ namespace PeldaRix
 					}
 					catch ( Exception ex1 )
 					{
-						FX64_Utility.Log( "unable to create job target directory @ " + oCurrentJob.TargetDirectory + Environment.NewLine + @"Exception: " + ex1.ToString() );
+						TORDARIX_Utility.Log( "unable to create job target directory @ " + oCurrentJob.TargetDirectory + Environment.NewLine + @"Exception: " + ex1.ToString() );
 					}
 
 					// Each format uses the same order: drawing path, valid custom path, job target
@@ -618,13 +617,13 @@ namespace PeldaRix
 				}
 				else
 				{
-					FX64_Utility.Log( "GetFiles: " + oCurrentJob.ServerJobDirectory + "\\" + oCurrentJob.JobName );
+					TORDARIX_Utility.Log( "GetFiles: " + oCurrentJob.ServerJobDirectory + "\\" + oCurrentJob.JobName );
 				}
 
 			}
 			catch ( Exception ex1 )
 			{
-				FX64_Utility.Log( "CreateDirectory: " + ex1.ToString() );
+				TORDARIX_Utility.Log( "CreateDirectory: " + ex1.ToString() );
 			}
         }
 
@@ -659,7 +658,7 @@ namespace PeldaRix
 					}
 					catch ( Exception ex )
 					{
-						FX64_Utility.Log( "CreateDirectory: " + ex.ToString() );
+						TORDARIX_Utility.Log( "CreateDirectory: " + ex.ToString() );
 						return;
 					}
 				}
@@ -853,7 +852,7 @@ namespace PeldaRix
 						}
 						catch ( Exception ex )
 						{
-							FX64_Utility.Log( "Copy " + file + ": " + ex.ToString() );
+							TORDARIX_Utility.Log( "Copy " + file + ": " + ex.ToString() );
 							continue;
 						}
                         allFileTargets.Add(FolderTarget);

@@ -17,7 +17,6 @@ using Autodesk.Connectivity.WebServices;
 using Autodesk.Connectivity.WebServicesTools;
 using System.IO.Pipes;
 using PeldaRixDll;
-using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {
@@ -27,7 +26,7 @@ namespace PeldaRix
         private void InitializeLanguage()
         {
             // Any language setting other than "Deutsch" gets the English texts.
-            if (FX64_Utility.Language == "Deutsch")
+            if (TORDARIX_Utility.Language == "Deutsch")
             {
                 sMsgPopUpFileWarning = "Nicht alle Dateien wurden erfolgreich erstellt!";
                 sMsgPopUpFileSuccess = "Die Dateien wurden erfolgreich erstellt";
@@ -303,7 +302,7 @@ namespace PeldaRix
                     // still filled afterwards.
                     System.Windows.Forms.MessageBox.Show(e.ToString());
 
-                    FX64_Utility.Log("Failed to add the ConversionSuccessState object to the Job Log");
+                    TORDARIX_Utility.Log("Failed to add the ConversionSuccessState object to the Job Log");
                 }
             }
 
@@ -561,12 +560,12 @@ namespace PeldaRix
                 // underlying FileStream.
                 Writer = new StreamWriter(myFileStream, Encoding.Unicode);
                 Serializer.Serialize(Writer, NewObject);
-                FX64_Utility.Log("SetObjectToXML successful");
+                TORDARIX_Utility.Log("SetObjectToXML successful");
                 return true;
             }
             catch (Exception e)
             {
-                FX64_Utility.Log("SetObjectToXML failed: " + e.ToString());
+                TORDARIX_Utility.Log("SetObjectToXML failed: " + e.ToString());
                 return false;
             }
             finally

@@ -19,7 +19,6 @@ using Point = System.Drawing.Point;
 using Process = System.Diagnostics.Process;
 using Task = System.Threading.Tasks.Task;
 using Timer = System.Timers.Timer;
-using FX64_Utility = PeldaRix.TORDARIX_Utility;
 
 namespace PeldaRix
 {
@@ -692,11 +691,11 @@ namespace PeldaRix
         /// </summary>
         void LoadForm()
         {
-            _serverExchangeFolder = FX64_Utility.getConfigKey("StatusFolder", "RemoteServerExchangeDirectory", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Config\\FX64.ini"), "");
+            _serverExchangeFolder = TORDARIX_Utility.getConfigKey("StatusFolder", "RemoteServerExchangeDirectory", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Config\\FX64.ini"), "");
             string pathStatusFolder = "";
             pathStatusFolder = Path.Combine(_serverExchangeFolder, "Status");
 
-            FX64_Utility.Log("_serverExchangeFolder: " + _serverExchangeFolder);
+            TORDARIX_Utility.Log("_serverExchangeFolder: " + _serverExchangeFolder);
 
             if (Directory.Exists(pathStatusFolder))
             {
@@ -704,13 +703,13 @@ namespace PeldaRix
                 readMessageFile(System.IO.Path.Combine(_serverExchangeFolder, "Status\\MessageFile.txt"));
                 tspProgressBar1.Visible = false;
 
-                FX64_Utility.Log("fswStatusMessageWatcher.Path: " + fswStatusMessageWatcher.Path);
-                FX64_Utility.Log("readMessageFile: " + Path.Combine(_serverExchangeFolder, "Status\\MessageFile.txt"));
+                TORDARIX_Utility.Log("fswStatusMessageWatcher.Path: " + fswStatusMessageWatcher.Path);
+                TORDARIX_Utility.Log("readMessageFile: " + Path.Combine(_serverExchangeFolder, "Status\\MessageFile.txt"));
             }
             cmdLogIn.Image = imageListStatus.Images[0];
             // Only the exact value "Deutsch" selects the German texts; any other language gets
             // English. The vault search menu text is set only in the German branch.
-            if (FX64_Utility.Language == "Deutsch")
+            if (TORDARIX_Utility.Language == "Deutsch")
             {
                 _statusInitializeText = "Texte initialisieren";
                 _statusLoadDialogText = "Dialog laden";
