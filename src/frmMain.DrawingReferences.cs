@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -27,7 +26,7 @@ namespace PeldaRix
 			try
 			{
 				FileAndReference fileAndReference = null;
-				bool flag = false;
+				bool bAddFolderListItem = false;
 				try
 				{
 					_drawing = (Inventor.ApprenticeServerDrawingDocument)_apprentice.Open(argFilePath);
@@ -56,34 +55,34 @@ namespace PeldaRix
 						if (componentObjects != null)
 						{
 							fileAndReference = null;
-							foreach (Inventor.ApprenticeServerDocument apprenticeServerDocument in _drawing.ReferencedFiles)
+							foreach (Inventor.ApprenticeServerDocument referencedFile in _drawing.ReferencedFiles)
 							{
-								foreach (FileAndReference fileAndReference2 in componentObjects)
+								foreach (FileAndReference componentObject in componentObjects)
 								{
 									// Assembly and part entries must match the drawing's
 									// referenced file by full path, ignoring case. A presentation
 									// (.ipn) entry that the drawing references instead takes the
 									// first assembly or part that the presentation references.
-									if (Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".iam" || Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".ipt")
+									if (Path.GetExtension(componentObject.InventorFile).ToLower() == ".iam" || Path.GetExtension(componentObject.InventorFile).ToLower() == ".ipt")
 									{
-										if (apprenticeServerDocument.FullFileName.ToLower().Equals(fileAndReference2.InventorFile.ToLower()))
+										if (referencedFile.FullFileName.ToLower().Equals(componentObject.InventorFile.ToLower()))
 										{
-											fileAndReference = fileAndReference2;
-											TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument.FullFileName + " referenced by " + argFilePath);
+											fileAndReference = componentObject;
+											TORDARIX_Utility.Log("ReferencedFile: " + referencedFile.FullFileName + " referenced by " + argFilePath);
 											// This break leaves only the inner loop, so later
 											// referenced files keep overwriting fileAndReference.
 											// The last match found wins.
 											break;
 										}
 									}
-									else if (Path.GetExtension(fileAndReference2.InventorFile).ToLower() == ".ipn" && apprenticeServerDocument.FullFileName.ToLower().Equals(fileAndReference2.InventorFile.ToLower()))
+									else if (Path.GetExtension(componentObject.InventorFile).ToLower() == ".ipn" && referencedFile.FullFileName.ToLower().Equals(componentObject.InventorFile.ToLower()))
 									{
-										foreach (Inventor.ApprenticeServerDocument apprenticeServerDocument2 in apprenticeServerDocument.ReferencedDocuments.OfType<Inventor.ApprenticeServerDocument>())
+										foreach (Inventor.ApprenticeServerDocument presentationReference in referencedFile.ReferencedDocuments.OfType<Inventor.ApprenticeServerDocument>())
 										{
-											if (Path.GetExtension(apprenticeServerDocument2.FullFileName).ToLower() == ".iam" || Path.GetExtension(apprenticeServerDocument2.FullFileName).ToLower() == ".ipt")
+											if (Path.GetExtension(presentationReference.FullFileName).ToLower() == ".iam" || Path.GetExtension(presentationReference.FullFileName).ToLower() == ".ipt")
 											{
-												fileAndReference = new FileAndReference(apprenticeServerDocument2.FullFileName, "", fileAndReference2.OccurrenceIsReference);
-												TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument2.FullFileName + " referenced by " + argFilePath);
+												fileAndReference = new FileAndReference(presentationReference.FullFileName, "", componentObject.OccurrenceIsReference);
+												TORDARIX_Utility.Log("ReferencedFile: " + presentationReference.FullFileName + " referenced by " + argFilePath);
 												break;
 											}
 										}
@@ -94,21 +93,21 @@ namespace PeldaRix
 						else
 						{
 							fileAndReference = null;
-							foreach (Inventor.ApprenticeServerDocument apprenticeServerDocument3 in _drawing.ReferencedFiles)
+							foreach (Inventor.ApprenticeServerDocument referencedFile in _drawing.ReferencedFiles)
 							{
-								if (Path.GetExtension(apprenticeServerDocument3.FullFileName).ToLower() == ".iam" || Path.GetExtension(apprenticeServerDocument3.FullFileName).ToLower() == ".ipt")
+								if (Path.GetExtension(referencedFile.FullFileName).ToLower() == ".iam" || Path.GetExtension(referencedFile.FullFileName).ToLower() == ".ipt")
 								{
-									fileAndReference = new FileAndReference(apprenticeServerDocument3.FullFileName, "", false);
-									TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument3.FullFileName + " referenced by " + argFilePath);
+									fileAndReference = new FileAndReference(referencedFile.FullFileName, "", false);
+									TORDARIX_Utility.Log("ReferencedFile: " + referencedFile.FullFileName + " referenced by " + argFilePath);
 									break;
 								}
 								// ReferencedDocuments is indexed from 1 as a COM collection. An
 								// .ipn with no referenced documents throws here, and the outer
 								// catch then returns false.
-								if (Path.GetExtension(apprenticeServerDocument3.FullFileName).ToLower() == ".ipn" && Path.GetExtension(apprenticeServerDocument3.ReferencedDocuments[1].FullFileName).ToLower() == ".iam")
+								if (Path.GetExtension(referencedFile.FullFileName).ToLower() == ".ipn" && Path.GetExtension(referencedFile.ReferencedDocuments[1].FullFileName).ToLower() == ".iam")
 								{
-									fileAndReference = new FileAndReference(apprenticeServerDocument3.ReferencedDocuments[1].FullFileName, "", false);
-									TORDARIX_Utility.Log("ReferencedFile: " + apprenticeServerDocument3.ReferencedDocuments[1].FullFileName + " referenced by " + argFilePath);
+									fileAndReference = new FileAndReference(referencedFile.ReferencedDocuments[1].FullFileName, "", false);
+									TORDARIX_Utility.Log("ReferencedFile: " + referencedFile.ReferencedDocuments[1].FullFileName + " referenced by " + argFilePath);
 									break;
 								}
 							}
@@ -116,21 +115,15 @@ namespace PeldaRix
 					}
 					else if (_converterSettings.FastSearch && _converterSettings.EqualName)
 					{
-						foreach (string text in sComponentsPaths)
+						foreach (string componentPath in sComponentsPaths)
 						{
 							// The comparison is by file name without extension and is
 							// case-sensitive. For example, drawing "A100.idw" matches component
 							// "C:\parts\A100.ipt" but not "a100.ipt".
-							if (Path.GetFileNameWithoutExtension(_drawing.FullFileName).Equals(Path.GetFileNameWithoutExtension(text)))
+							if (Path.GetFileNameWithoutExtension(_drawing.FullFileName).Equals(Path.GetFileNameWithoutExtension(componentPath)))
 							{
-								fileAndReference = new FileAndReference(text, "", false);
-								TORDARIX_Utility.Log(string.Concat(new object[]
-								{
-									"ReferencedFile (comparison by name only!): ",
-									fileAndReference,
-									" referenced by ",
-									_drawing.FullFileName
-								}));
+								fileAndReference = new FileAndReference(componentPath, "", false);
+								TORDARIX_Utility.Log("ReferencedFile (comparison by name only!): " + fileAndReference + " referenced by " + _drawing.FullFileName);
 								break;
 							}
 						}
@@ -144,7 +137,7 @@ namespace PeldaRix
 						return false;
 					}
 					TORDARIX_Utility.Log("Add to reference list...");
-					bool flag2 = false;
+					bool bSheetDataFailed = false;
 					try
 					{
 						// Each later step writes to the last list entry. If this Add throws, those
@@ -155,7 +148,7 @@ namespace PeldaRix
 					catch (Exception ex)
 					{
 						TORDARIX_Utility.Log("new FileAndReference Error: " + ex.ToString());
-						flag2 = true;
+						bSheetDataFailed = true;
 					}
 					try
 					{
@@ -166,7 +159,7 @@ namespace PeldaRix
 					catch (Exception ex)
 					{
 						TORDARIX_Utility.Log("GetSize Error: " + ex.ToString());
-						flag2 = true;
+						bSheetDataFailed = true;
 					}
 					try
 					{
@@ -175,7 +168,7 @@ namespace PeldaRix
 					catch (Exception ex)
 					{
 						TORDARIX_Utility.Log("GetOrientation Error: " + ex.ToString());
-						flag2 = true;
+						bSheetDataFailed = true;
 					}
 					try
 					{
@@ -184,11 +177,11 @@ namespace PeldaRix
 					catch (Exception ex)
 					{
 						TORDARIX_Utility.Log("GetSheetCount Error: " + ex.ToString());
-						flag2 = true;
+						bSheetDataFailed = true;
 					}
 					// Any failure while filling the sheet data removes the whole entry. Even so,
 					// the method still returns true.
-					if (flag2)
+					if (bSheetDataFailed)
 					{
 						TORDARIX_Utility.Log("Err - Remove last item");
 						_drawingReferences.RemoveAt(_drawingReferences.Count - 1);
@@ -198,9 +191,9 @@ namespace PeldaRix
 					{
 						TORDARIX_Utility.Log("Folder oriented...");
 						argListViewItem = new ListViewItem(argFilePath);
-						// flag is set to false above and never changes, so the folder list item is
-						// built but never filled or added.
-						if (flag)
+						// bAddFolderListItem is set to false above and never changes, so the folder
+						// list item is built but never filled or added.
+						if (bAddFolderListItem)
 						{
 							argListViewItem.SubItems.Add(_drawingReferences[_drawingReferences.Count - 1].DrawingSheetsCount);
 							argListViewItem.SubItems.Add(_drawingReferences[_drawingReferences.Count - 1].DrawingSheetFormat);
@@ -244,96 +237,27 @@ namespace PeldaRix
 			{
 				TORDARIX_Utility.Log("Compare References - IN");
 				_currentNodeIndex = 0;
-				frmMain.DelegateSetProgressBarStyle method = new frmMain.DelegateSetProgressBarStyle(SetProgressBarStyle);
-				object[] args = new object[]
-				{
-					tspProgressBar1,
-					ProgressBarStyle.Blocks
-				};
-				Invoke(method, args);
-				frmMain.DelegateProgressBarVisible method2 = new frmMain.DelegateProgressBarVisible(ProgressBarVisible);
-				args = new object[]
-				{
-					tspProgressBar1,
-					true
-				};
-				Invoke(method2, args);
-				frmMain.DelegateSetProgressBarMaximum method3 = new frmMain.DelegateSetProgressBarMaximum(SetProgressBarMaximum);
-				args = new object[]
-				{
-					tspProgressBar1,
-					_nodesCount
-				};
-				Invoke(method3, args);
-				frmMain.DelegateSetStatusLabelText method4 = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
-				args = new object[]
-				{
-					tspLabel3,
-					_tspLabel31
-				};
-				Invoke(method4, args);
-				frmMain.DelegateSetStatusLabelText method5 = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
-				args = new object[]
-				{
-					tspLabel3,
-					_tspLabel32 + " " + _currentNodeIndex.ToString() + " " + _tspLabel34 + " " + _nodesCount.ToString()
-				};
-				Invoke(method5, args);
-				frmMain.DelegateGetNodeTag method6 = new frmMain.DelegateGetNodeTag(GetNodeTag);
-				args = new object[]
-				{
-					_currentNodeIndex
-				};
-				_currentFileAndReference = (FileAndReference)Invoke(method6, args);
-				frmMain.DelegateSetNodeTag method7 = new frmMain.DelegateSetNodeTag(SetNodeTag);
-				args = new object[]
-				{
-					_currentNodeIndex,
-					_currentFileAndReference
-				};
-				Invoke(method7, args);
+				Invoke(new DelegateSetProgressBarStyle(SetProgressBarStyle), new object[] { tspProgressBar1, ProgressBarStyle.Blocks });
+				Invoke(new DelegateProgressBarVisible(ProgressBarVisible), new object[] { tspProgressBar1, true });
+				Invoke(new DelegateSetProgressBarMaximum(SetProgressBarMaximum), new object[] { tspProgressBar1, _nodesCount });
+				Invoke(new DelegateSetStatusLabelText(SetStatusLabelText), new object[] { tspLabel3, _tspLabel31 });
+				Invoke(new DelegateSetStatusLabelText(SetStatusLabelText), new object[] { tspLabel3, _tspLabel32 + " " + _currentNodeIndex.ToString() + " " + _tspLabel34 + " " + _nodesCount.ToString() });
+				_currentFileAndReference = (FileAndReference)Invoke(new DelegateGetNodeTag(GetNodeTag), new object[] { _currentNodeIndex });
+				Invoke(new DelegateSetNodeTag(SetNodeTag), new object[] { _currentNodeIndex, _currentFileAndReference });
 				// The node's tag is replaced by the drawing reference found for its file, or by
 				// null when no drawing references it. A null tag marks the node through
 				// ChangeNodeImageIndex.
 				_currentFileAndReference = CheckCurrentNode(_currentFileAndReference.InventorFile);
-				frmMain.DelegateGetTreeViewNode method8 = new frmMain.DelegateGetTreeViewNode(GetTreeViewNode);
-				args = new object[]
-				{
-					_currentNodeIndex
-				};
-				node = (TreeNode)Invoke(method8, args);
+				node = (TreeNode)Invoke(new DelegateGetTreeViewNode(GetTreeViewNode), new object[] { _currentNodeIndex });
 				if (_currentFileAndReference == null)
 				{
-					frmMain.DelegateChangeNodeImageIndex method9 = new frmMain.DelegateChangeNodeImageIndex(ChangeNodeImageIndex);
-					args = new object[]
-					{
-						node
-					};
-					Invoke(method9, args);
+					Invoke(new DelegateChangeNodeImageIndex(ChangeNodeImageIndex), new object[] { node });
 				}
-				frmMain.DelegateSetNodeTag method10 = new frmMain.DelegateSetNodeTag(SetNodeTag);
-				args = new object[]
-				{
-					_currentNodeIndex,
-					_currentFileAndReference
-				};
-				Invoke(method10, args);
+				Invoke(new DelegateSetNodeTag(SetNodeTag), new object[] { _currentNodeIndex, _currentFileAndReference });
 				_currentNodeIndex++;
-				frmMain.DelegateSetProgressBarValue method11 = new frmMain.DelegateSetProgressBarValue(SetProgressBarValue);
-				args = new object[]
-				{
-					tspProgressBar1,
-					_currentNodeIndex
-				};
-				Invoke(method11, args);
+				Invoke(new DelegateSetProgressBarValue(SetProgressBarValue), new object[] { tspProgressBar1, _currentNodeIndex });
 				ForAllNodes(node.Nodes);
-				frmMain.DelegateSetStatusLabelText method12 = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
-				args = new object[]
-				{
-					tspLabel3,
-					""
-				};
-				Invoke(method12, args);
+				Invoke(new DelegateSetStatusLabelText(SetStatusLabelText), new object[] { tspLabel3, "" });
 			}
 			catch (Exception ex)
 			{
@@ -341,55 +265,18 @@ namespace PeldaRix
 			}
 			finally
 			{
-				frmMain.DelegateTreeViewUpdate method13 = new frmMain.DelegateTreeViewUpdate(TreeViewUpdate);
-				object[] args = new object[]
-				{
-					trvAssembly,
-					false
-				};
-				Invoke(method13, args);
-				frmMain.DelegateSetLabelTextAligment method14 = new frmMain.DelegateSetLabelTextAligment(SetLabelTextAligment);
-				args = new object[]
-				{
-					tspLabel1,
-					false
-				};
-				Invoke(method14, args);
-				frmMain.DelegateSetStatusLabelText method15 = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
-				args = new object[]
-				{
-					tspLabel1,
-					_tspLabel13
-				};
-				Invoke(method15, args);
-				frmMain.DelegateProgressBarVisible method16 = new frmMain.DelegateProgressBarVisible(ProgressBarVisible);
-				args = new object[]
-				{
-					tspProgressBar1,
-					false
-				};
-				Invoke(method16, args);
-				frmMain.DelegateCheckAllNodes2 method17 = new frmMain.DelegateCheckAllNodes2(CheckAllNodes2);
-				args = new object[]
-				{
-					trvAssembly
-				};
-				Invoke(method17, args);
+				Invoke(new DelegateTreeViewUpdate(TreeViewUpdate), new object[] { trvAssembly, false });
+				Invoke(new DelegateSetLabelTextAligment(SetLabelTextAligment), new object[] { tspLabel1, false });
+				Invoke(new DelegateSetStatusLabelText(SetStatusLabelText), new object[] { tspLabel1, _tspLabel13 });
+				Invoke(new DelegateProgressBarVisible(ProgressBarVisible), new object[] { tspProgressBar1, false });
+				Invoke(new DelegateCheckAllNodes2(CheckAllNodes2), new object[] { trvAssembly });
 				// The "no drawing found" dialog appears only for the assembly tab, and only when
 				// the search added no drawings.
 				if (SelectedTab == tabProject && lvwDrawings.Items.Count == 0)
 				{
-					MethodInvoker method18 = delegate()
-					{
-						this.ShowNoDrawingFoundDialog(frmMain.SearchTypeEnum.AssemblySearch, this);
-					};
-					Invoke(method18);
+					Invoke(new MethodInvoker(() => ShowNoDrawingFoundDialog(SearchTypeEnum.AssemblySearch, this)));
 				}
-				MethodInvoker method19 = delegate()
-				{
-					cmdAbortSearch.Visible = false;
-				};
-				Invoke(method19);
+				Invoke(new MethodInvoker(() => cmdAbortSearch.Visible = false));
 				TORDARIX_Utility.Log("Compare References - OUT");
 			}
 		}
@@ -403,16 +290,9 @@ namespace PeldaRix
 		{
 			try
 			{
-				foreach (object obj in oNodes)
+				foreach (TreeNode treeNode in oNodes)
 				{
-					TreeNode treeNode = (TreeNode)obj;
-					frmMain.DelegateSetStatusLabelText method = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
-					object[] args = new object[]
-					{
-						tspLabel3,
-						_nodesCount.ToString() + ": " + _currentNodeIndex.ToString()
-					};
-					Invoke(method, args);
+					Invoke(new DelegateSetStatusLabelText(SetStatusLabelText), new object[] { tspLabel3, _nodesCount.ToString() + ": " + _currentNodeIndex.ToString() });
 					_currentFileAndReference = (FileAndReference)treeNode.Tag;
 					// A node already set to null by an earlier pass throws on .InventorFile here
 					// and ends the walk.
@@ -420,21 +300,10 @@ namespace PeldaRix
 					treeNode.Tag = _currentFileAndReference;
 					if (_currentFileAndReference == null)
 					{
-						frmMain.DelegateChangeNodeImageIndex method2 = new frmMain.DelegateChangeNodeImageIndex(ChangeNodeImageIndex);
-						args = new object[]
-						{
-							treeNode
-						};
-						Invoke(method2, args);
+						Invoke(new DelegateChangeNodeImageIndex(ChangeNodeImageIndex), new object[] { treeNode });
 					}
 					_currentNodeIndex++;
-					frmMain.DelegateSetProgressBarValue method3 = new frmMain.DelegateSetProgressBarValue(SetProgressBarValue);
-					args = new object[]
-					{
-						tspProgressBar1,
-						_currentNodeIndex
-					};
-					Invoke(method3, args);
+					Invoke(new DelegateSetProgressBarValue(SetProgressBarValue), new object[] { tspProgressBar1, _currentNodeIndex });
 					ForAllNodes(treeNode.Nodes);
 				}
 			}
@@ -478,7 +347,7 @@ namespace PeldaRix
 				List<FileAndReference> list = new List<FileAndReference>();
 				foreach (FileAndReference fileAndReference in _drawingReferences)
 				{
-					if (fileAndReference.InventorFile == argFile && !list.Contains(fileAndReference, new frmMain.FileAndReferenceComparer()))
+					if (fileAndReference.InventorFile == argFile && !list.Contains(fileAndReference, new FileAndReferenceComparer()))
 					{
 						list.Add(fileAndReference);
 					}
@@ -500,7 +369,7 @@ namespace PeldaRix
 		{
 			object obj = null;
 			_reportClass = new FX64JobReport();
-			if (GetObjectFromXML(sTarget + "Report.xml", out obj, ((object)_reportClass).GetType())) _reportClass = (FX64JobReport)obj;
+			if (GetObjectFromXML(sTarget + "Report.xml", out obj, _reportClass.GetType())) _reportClass = (FX64JobReport)obj;
 			foreach (FX64JobReportFile reportFile in _reportClass.ReportFiles)
 			{
 				if (!reportFile.FileSucessfull)
@@ -520,70 +389,34 @@ namespace PeldaRix
 		{
 			try
 			{
-				IEnumerator enumerator = argNodes.GetEnumerator();
-				try
+				foreach (TreeNode node in argNodes)
 				{
-					while (enumerator.MoveNext())
+					NodeImageSwitch nodeState = new NodeImageSwitch();
+					nodeState.oNode = node;
+					if (nodeState.oNode.Checked)
 					{
-						MethodInvoker method = null;
-						MethodInvoker method2 = null;
-						h nodeState = new h();
-						nodeState.oNode = (TreeNode)enumerator.Current;
-						if (nodeState.oNode.Checked)
+						TORDARIX_Utility.Log("IterateNodes - Node: " + nodeState.oNode.Tag.ToString());
+						Invoke(new DelegateSetStatusLabelText(SetStatusLabelText), new object[] { tspLabel1, _tspLabel1 + " " + nodeState.oNode.Text });
+						Invoke(new DelegateSetProgressBarValue(SetProgressBarValue), new object[] { tspProgressBar1, tspProgressBar1.Value + 1 });
+						if (!GetFileDrawingsDLL((Autodesk.Connectivity.WebServices.File)nodeState.oNode.Tag))
 						{
-							TORDARIX_Utility.Log("IterateNodes - Node: " + nodeState.oNode.Tag.ToString());
-							frmMain.DelegateSetStatusLabelText method3 = new frmMain.DelegateSetStatusLabelText(SetStatusLabelText);
-							object[] args = new object[]
+							// Image indices are paired: an even index marks a node with
+							// drawings and an odd one (the "_Trans" image) a node without.
+							// The icon is switched only when it disagrees with the result.
+							if (nodeState.oNode.ImageIndex % 2 == 0)
 							{
-								tspLabel1,
-								_tspLabel1 + " " + nodeState.oNode.Text
-							};
-							Invoke(method3, args);
-							frmMain.DelegateSetProgressBarValue method4 = new frmMain.DelegateSetProgressBarValue(SetProgressBarValue);
-							args = new object[]
-							{
-								tspProgressBar1,
-								tspProgressBar1.Value + 1
-							};
-							Invoke(method4, args);
-							if (!GetFileDrawingsDLL((Autodesk.Connectivity.WebServices.File)nodeState.oNode.Tag))
-							{
-								// Image indices are paired: an even index marks a node with
-								// drawings and an odd one (the "_Trans" image) a node without.
-								// The icon is switched only when it disagrees with the result.
-								bool flag = nodeState.oNode.ImageIndex % 2 == 0;
-								if (flag)
-								{
-									if (method == null)
-									{
-										method = new MethodInvoker(nodeState.dg);
-									}
-									BeginInvoke(method);
-								}
-							}
-							else
-							{
-								bool flag = nodeState.oNode.ImageIndex % 2 != 0;
-								if (flag)
-								{
-									if (method2 == null)
-									{
-										method2 = new MethodInvoker(nodeState.dh);
-									}
-									BeginInvoke(method2);
-								}
+								BeginInvoke(new MethodInvoker(nodeState.ShowNoDrawingsImage));
 							}
 						}
-						IterateNodes(nodeState.oNode.Nodes);
+						else
+						{
+							if (nodeState.oNode.ImageIndex % 2 != 0)
+							{
+								BeginInvoke(new MethodInvoker(nodeState.ShowDrawingsImage));
+							}
+						}
 					}
-				}
-				finally
-				{
-					IDisposable disposable = enumerator as IDisposable;
-					if (disposable != null)
-					{
-						disposable.Dispose();
-					}
+					IterateNodes(nodeState.oNode.Nodes);
 				}
 			}
 			catch
@@ -614,28 +447,19 @@ namespace PeldaRix
 					else
 					{
 						FileAssoc[] fileAssocs = latestFileAssociationsByMasterIds[0].FileAssocs;
-						int i = 0;
-						while (i < fileAssocs.Length)
+						foreach (FileAssoc fileAssoc in fileAssocs)
 						{
-							FileAssoc fileAssoc = fileAssocs[i];
-							if (!(fileAssoc == null))
+							if (fileAssoc != null)
 							{
-								string text = (bSearchDWG ? "dwg" : "idw");
+								string drawingExtension = bSearchDWG ? "dwg" : "idw";
 								// .idw parents are always accepted. When bSearchDWG is set, .dwg
 								// parents are accepted as well.
-								if (fileAssoc != null && fileAssoc.CldFile.MasterId == argFile.MasterId && (fileAssoc.ParFile.Name.ToLower().EndsWith("idw") || fileAssoc.ParFile.Name.ToLower().EndsWith(text)))
+								if (fileAssoc != null && fileAssoc.CldFile.MasterId == argFile.MasterId && (fileAssoc.ParFile.Name.ToLower().EndsWith("idw") || fileAssoc.ParFile.Name.ToLower().EndsWith(drawingExtension)))
 								{
 									Autodesk.Connectivity.WebServices.File latestFileByMasterId = Vault.con.WebServiceManager.DocumentService.GetLatestFileByMasterId(fileAssoc.ParFile.MasterId);
 									if (!ApplyNameFilter(fileAssoc.ParFile.Name))
 									{
-										frmMain.DelegateListViewItemExists method = new frmMain.DelegateListViewItemExists(ListViewItemExists);
-										object[] args = new object[]
-										{
-											fileAssoc.ParFile.Name,
-											lvwDrawings
-										};
-										bool flag = (bool)Invoke(method, args);
-										if (!flag)
+										if (!(bool)Invoke(new DelegateListViewItemExists(ListViewItemExists), new object[] { fileAssoc.ParFile.Name, lvwDrawings }))
 										{
 											ListViewItem listViewItem = new ListViewItem(fileAssoc.ParFile.Name);
 											if (listViewItem.Text.ToLower().EndsWith("idw"))
@@ -678,19 +502,12 @@ namespace PeldaRix
 											// The final 1 is passed through as shown. Its meaning
 											// is defined in VaultFile.
 											listViewItem.Tag = new VaultFile(argFile.Id, fileAssoc.ParFile.Id, fileAssoc.ParFile.FolderId, 1);
-											frmMain.DelegateAddItemsToListView method2 = new frmMain.DelegateAddItemsToListView(AddItemsToListView);
-											args = new object[]
-											{
-												listViewItem,
-												lvwDrawings
-											};
-											Invoke(method2, args);
+											Invoke(new DelegateAddItemsToListView(AddItemsToListView), new object[] { listViewItem, lvwDrawings });
 										}
 										result = true;
 									}
 								}
 							}
-							i++;
 						}
 					}
 				}
@@ -710,28 +527,24 @@ namespace PeldaRix
 		{
 			get
 			{
-				string text = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Config\\ignorelist.txt";
-				bool flag = File.Exists(text);
-				if (flag)
+				string ignoreListPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Config\\ignorelist.txt";
+				if (File.Exists(ignoreListPath))
 				{
-					bool flag2 = nameFilter == null || new FileInfo(text).LastWriteTime.Ticks > lastread;
-					if (flag2)
+					if (nameFilter == null || new FileInfo(ignoreListPath).LastWriteTime.Ticks > lastread)
 					{
-						string[] array = File.ReadAllLines(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Config\\ignorelist.txt");
+						string[] lines = File.ReadAllLines(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Config\\ignorelist.txt");
 						// The read time, not the file's write time, is stored. A file written
 						// during or just before the read can therefore be missed until its next
 						// change.
 						lastread = DateTime.Now.Ticks;
-						bool flag3 = array.Length > 0;
-						if (flag3)
+						if (lines.Length > 0)
 						{
 							nameFilter = new List<string>();
-							foreach (string text2 in array)
+							foreach (string line in lines)
 							{
-								bool flag4 = text2.Trim() != "";
-								if (flag4)
+								if (line.Trim() != "")
 								{
-									nameFilter.Add(text2);
+									nameFilter.Add(line);
 								}
 							}
 						}
@@ -754,34 +567,32 @@ namespace PeldaRix
 		private bool ApplyNameFilter(string name)
 		{
 			string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(name);
-			bool flag = NameFilter != null && NameFilter.Count > 0;
-			if (flag)
+			if (NameFilter != null && NameFilter.Count > 0)
 			{
-				foreach (string text in NameFilter)
+				foreach (string pattern in NameFilter)
 				{
-					bool flag2 = text.StartsWith("*") && text.EndsWith("*");
-					if (flag2)
+					if (pattern.StartsWith("*") && pattern.EndsWith("*"))
 					{
-						if (fileNameWithoutExtension.Contains(text.Replace("*", "")))
+						if (fileNameWithoutExtension.Contains(pattern.Replace("*", "")))
 						{
 							return true;
 						}
 					}
-					else if (text.StartsWith("*"))
+					else if (pattern.StartsWith("*"))
 					{
-						if (fileNameWithoutExtension.EndsWith(text.Replace("*", "")))
+						if (fileNameWithoutExtension.EndsWith(pattern.Replace("*", "")))
 						{
 							return true;
 						}
 					}
-					else if (text.EndsWith("*"))
+					else if (pattern.EndsWith("*"))
 					{
-						if (fileNameWithoutExtension.StartsWith(text.Replace("*", "")))
+						if (fileNameWithoutExtension.StartsWith(pattern.Replace("*", "")))
 						{
 							return true;
 						}
 					}
-					else if (fileNameWithoutExtension.Equals(text))
+					else if (fileNameWithoutExtension.Equals(pattern))
 					{
 						return true;
 					}
@@ -798,15 +609,13 @@ namespace PeldaRix
 		private bool readAndWritePermissionInFolder(string FolderPath)
 		{
 			bool result = false;
-			bool flag = Directory.Exists(FolderPath);
-			if (flag)
+			if (Directory.Exists(FolderPath))
 			{
 				try
 				{
 					FileStream fileStream = File.Create(FolderPath + "\\FX64TestPermissionsFile.txt");
 					fileStream.Close();
-					bool flag2 = File.Exists(FolderPath + "\\FX64TestPermissionsFile.txt");
-					if (flag2)
+					if (File.Exists(FolderPath + "\\FX64TestPermissionsFile.txt"))
 					{
 						File.Delete(FolderPath + "\\FX64TestPermissionsFile.txt");
 					}
@@ -830,9 +639,9 @@ namespace PeldaRix
 		/// </summary>
 		private void SendHeartBeat()
 		{
-			foreach (object obj in lvwServer.Items)
+			foreach (ListViewItem serverItem in lvwServer.Items)
 			{
-				((ListViewItem)obj).SubItems[1].Text = "Down";
+				serverItem.SubItems[1].Text = "Down";
 			}
 			string path = Path.Combine(_serverExchangeFolder, "Status\\MessageFile.txt");
 			File.Delete(path);
@@ -846,6 +655,6 @@ namespace PeldaRix
 			readMessageFile(e.FullPath);
 		}
 
-		private frmMain.GetDrawingsFinished r;
+		private GetDrawingsFinished _getDrawingsFinished;
 	}
 }

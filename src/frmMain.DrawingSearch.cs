@@ -39,35 +39,35 @@ namespace PeldaRix
 		#region public members
 
 		/// <summary>
-		/// Custom add accessor: combines the delegate into r with a compare-exchange loop, so
-		/// concurrent subscribers never lose each other's handlers. The loop retries whenever r
-		/// changed between the read and the swap.
+		/// Custom add accessor: combines the delegate into _getDrawingsFinished with a
+		/// compare-exchange loop, so concurrent subscribers never lose each other's handlers. The
+		/// loop retries whenever _getDrawingsFinished changed between the read and the swap.
 		/// </summary>
 		public event GetDrawingsFinished getDrawingsFinished
 		{
 			add
 			{
-				GetDrawingsFinished gdf = r;
+				GetDrawingsFinished gdf = _getDrawingsFinished;
 				GetDrawingsFinished comparand;
 				do
 				{
 					comparand = gdf;
-					GetDrawingsFinished value2 = (GetDrawingsFinished)Delegate.Combine(comparand, value);
-					gdf = Interlocked.CompareExchange<GetDrawingsFinished>(ref r, value2, comparand);
+					GetDrawingsFinished handlers = (GetDrawingsFinished)Delegate.Combine(comparand, value);
+					gdf = Interlocked.CompareExchange<GetDrawingsFinished>(ref _getDrawingsFinished, handlers, comparand);
 				}
 				while (gdf != comparand);
 			}
 			// Same lock-free retry as add, using Delegate.Remove. Removing a handler that was
-			// never added leaves r unchanged.
+			// never added leaves _getDrawingsFinished unchanged.
 			remove
 			{
-				GetDrawingsFinished gdf = r;
+				GetDrawingsFinished gdf = _getDrawingsFinished;
 				GetDrawingsFinished comparand;
 				do
 				{
 					comparand = gdf;
-					GetDrawingsFinished value2 = (GetDrawingsFinished)Delegate.Remove(comparand, value);
-					gdf = Interlocked.CompareExchange<GetDrawingsFinished>(ref r, value2, comparand);
+					GetDrawingsFinished handlers = (GetDrawingsFinished)Delegate.Remove(comparand, value);
+					gdf = Interlocked.CompareExchange<GetDrawingsFinished>(ref _getDrawingsFinished, handlers, comparand);
 				}
 				while (gdf != comparand);
 			}
@@ -79,7 +79,7 @@ namespace PeldaRix
 		/// </summary>
 		protected virtual void OnGetDrawingsFinished()
 		{
-			r.Invoke();
+			_getDrawingsFinished.Invoke();
 		}
 
 		#endregion

@@ -83,18 +83,18 @@ namespace PeldaRix {
         private delegate void delegateShowPopupNotification(string sMessage, int iDuration, string sImage);
 
         /// <summary>
-        /// The node whose image IterateNodes switches on the UI thread: dg to its "_Trans" image
-        /// (no drawings found), dh back to the plain one.
+        /// The node whose image IterateNodes switches on the UI thread: to its "_Trans" image
+        /// (no drawings found), or back to the plain one.
         /// </summary>
-        private sealed class h {
+        private sealed class NodeImageSwitch {
             public TreeNode oNode;
 
-            public void dg() {
+            public void ShowNoDrawingsImage() {
                 oNode.ImageIndex++;
                 oNode.SelectedImageIndex = oNode.ImageIndex;
             }
 
-            public void dh() {
+            public void ShowDrawingsImage() {
                 oNode.ImageIndex--;
                 oNode.SelectedImageIndex = oNode.ImageIndex;
             }
