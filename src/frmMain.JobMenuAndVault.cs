@@ -16,11 +16,11 @@ namespace PeldaRix
     public partial class frmMain : Form
     {
         /// <summary>
-        /// The Vault login flags are cast from raw integers; each login branch passes its own
-        /// value, and the two differ only in how the user is authenticated.
+        /// The Vault login flags: each login branch passes its own value, and the two differ only
+        /// in how the user is authenticated.
         /// </summary>
-        private const AuthenticationFlags LoginFlagsWindowsAuth = (AuthenticationFlags)10;
-        private const AuthenticationFlags LoginFlagsUserAuth = (AuthenticationFlags)8;
+        private const AuthenticationFlags LoginFlagsWindowsAuth = AuthenticationFlags.WindowsAuthentication | AuthenticationFlags.UserAuthentication;
+        private const AuthenticationFlags LoginFlagsUserAuth = AuthenticationFlags.UserAuthentication;
 
         #region Menu
         /// <summary>

@@ -67,10 +67,7 @@ namespace PeldaRix {
             }
         }
 
-        /// <summary>
-        /// Wired to cmdAbort, so this button always ends with Abort.
-        /// </summary>
-        private void cmdNext_Click(object sender, EventArgs e) {
+        private void cmdAbort_Click(object sender, EventArgs e) {
             this.DialogResult = DialogResult.Abort;
             this.Close();
         }
@@ -185,7 +182,7 @@ namespace PeldaRix {
             this.cmdAbort.TabIndex = 3;
             this.cmdAbort.Text = "Job abbrechen. Ich möchte zuerst den Server Job-Verzeichnis freigeben.";
             this.cmdAbort.UseVisualStyleBackColor = true;
-            this.cmdAbort.Click += new EventHandler(this.cmdNext_Click);
+            this.cmdAbort.Click += new EventHandler(this.cmdAbort_Click);
             // 
             // cmdContinue
             // 

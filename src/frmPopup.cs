@@ -37,19 +37,19 @@ namespace PeldaRix
             int desktopBottom = rect.Bottom - this.Height;
 
             // Rows per column, e.g. a 1040-pixel-high working area gives 8.
-            int maxHeight = (int)Math.Floor(((double)rect.Height / this.Height));
+            int rowsPerColumn = (int)Math.Floor((double)rect.Height / this.Height);
 
             // Counts popups already open and not being disposed. This form has no handle yet, so
             // it is not included.
             int popupCount = Application.OpenForms.OfType<frmPopup>().Count(frm => (!frm.Disposing) && !frm.IsDisposed);
             if (popupCount > 0)
             {
-                // Row within the column is count % maxHeight, e.g. 9 open with 8 rows gives row
-                // 1.
-                desktopBottom = rect.Bottom - this.Height - this.Height * (popupCount % maxHeight);
-                if (popupCount >= maxHeight) {
+                // Row within the column is count % rowsPerColumn, e.g. 9 open with 8 rows gives
+                // row 1.
+                desktopBottom = rect.Bottom - this.Height - this.Height * (popupCount % rowsPerColumn);
+                if (popupCount >= rowsPerColumn) {
                     // Same example: Floor(9 / 8) + 1 = 2, so x = right - 2 * width.
-                    int column = (int)Math.Floor((double)popupCount / (double)maxHeight) + 1;
+                    int column = (int)Math.Floor((double)popupCount / rowsPerColumn) + 1;
                     desktopRight = rect.Right - column * this.Width; 
                 }
             }
@@ -95,10 +95,10 @@ namespace PeldaRix
             List<string> selectedTargetFolders = allTargetFolders.Select(item => Path.GetDirectoryName(item)).Distinct().ToList();
 
             // check if target folders' parent is target folder, too (no subfolders)
-            List<string> selectedTargetFolders2 = selectedTargetFolders.Select(item => Path.GetDirectoryName(item)).Distinct().ToList();
+            List<string> parentFolders = selectedTargetFolders.Select(item => Path.GetDirectoryName(item)).Distinct().ToList();
             // If several folders share one parent, only that parent is opened; a single folder, or
             // folders in drive roots (no parent), are opened themselves.
-            if (selectedTargetFolders.Count > 1 && selectedTargetFolders2.Count == 1 && selectedTargetFolders2[0] != null) selectedTargetFolders = selectedTargetFolders2;
+            if (selectedTargetFolders.Count > 1 && parentFolders.Count == 1 && parentFolders[0] != null) selectedTargetFolders = parentFolders;
 
             // ask if multiple folders should be opened
             if (selectedTargetFolders.Count > 5)

@@ -189,7 +189,8 @@ namespace FX64JobServer
             FX64VaultAccess access = job.VaultAccess;
             Connection connection = Connection.LogIn(access.ServerAdress, access.Vault,
                 FX64SimpleEncryption.EncryptMessage(access.UserName, "a"), FX64SimpleEncryption.EncryptMessage(access.Password, "a"),
-                access.WindowsAuthentication ? (AuthenticationFlags)10 : (AuthenticationFlags)8);
+                access.WindowsAuthentication ? AuthenticationFlags.WindowsAuthentication | AuthenticationFlags.UserAuthentication
+                                             : AuthenticationFlags.UserAuthentication);
             var documents = connection.WebServiceManager.DocumentService;
             string file = Path.Combine(DownloadFolder(job), documents.GetFileById(vaultFile.DrawingFileID).Name);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
