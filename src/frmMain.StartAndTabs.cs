@@ -1002,11 +1002,11 @@ namespace PeldaRix
             var data = new ArrayList();
             // Only files that exist and end in .idw or .dwg (any case) are kept; all other dropped
             // entries are ignored.
-            object[] widgetArray = e.Data.GetData(DataFormats.FileDrop) as object[];
+            object[] droppedFiles = e.Data.GetData(DataFormats.FileDrop) as object[];
 
-            if (widgetArray != null)
+            if (droppedFiles != null)
             {
-                foreach (var o in widgetArray)
+                foreach (var o in droppedFiles)
                 {
                     if (File.Exists(o.ToString()))
                     {
@@ -1074,10 +1074,10 @@ namespace PeldaRix
             // Allows the drop only if every entry is an existing .idw or .dwg file. A single
             // folder or other file type refuses the whole drag.
             var checker = true;
-            object[] widgetArray = e.Data.GetData(DataFormats.FileDrop) as object[];
-            if (widgetArray != null)
+            object[] droppedFiles = e.Data.GetData(DataFormats.FileDrop) as object[];
+            if (droppedFiles != null)
             {
-                foreach (var o in widgetArray)
+                foreach (var o in droppedFiles)
                 {
                     if (File.Exists(o.ToString()))
                     {
