@@ -278,7 +278,7 @@ namespace PeldaRix
                                 // picture box keeps its previous image.
                                 foreach (PropInst propInst in propInstDLL)
                                 {
-                                    oPropsParameterFile = propInst as PropInst;
+                                    oPropsParameterFile = propInst;
 
                                     if (oPropsParameterFile.EntityId == oFile.MasterFileID)
                                     {
