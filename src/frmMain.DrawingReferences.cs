@@ -532,7 +532,7 @@ namespace PeldaRix
 				{
 					if (nameFilter == null || new FileInfo(ignoreListPath).LastWriteTime.Ticks > lastread)
 					{
-						string[] lines = File.ReadAllLines(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Config\\ignorelist.txt");
+						string[] lines = File.ReadAllLines(ignoreListPath);
 						// The read time, not the file's write time, is stored. A file written
 						// during or just before the read can therefore be missed until its next
 						// change.
